@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Windows.Controls.DataVisualization.Charting;
+using System.Windows.Interactivity;
+using System.Windows.Controls;
+using System.Windows;
+using System.Windows.Controls.DataVisualization;
+using System.Windows.Media.Animation;
+
+namespace vFrmFact.Behavior
+{
+    /// <summary>
+    /// Once a column point has loaded, writes its value into the "lblValor" label of its template,
+    /// so the template must contain a Label with that name.
+    /// </summary>
+    class DataPointBehavior : Behavior<ColumnDataPoint>
+    {
+        protected override void OnAttached()
+        {
+            AssociatedObject.Loaded +=
+                new RoutedEventHandler(AssociatedObject_Loaded);
+        }
+        void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
+        {
+            var template = AssociatedObject.Template;
+            var textBlock = (Label)template.
+                FindName("lblValor", AssociatedObject);
+            var valor = (double)AssociatedObject
+                .ActualDependentValue;
+
+            // Whole numbers are shown without decimals and any other value keeps its default
+            // formatting.
+            if ((int)valor == valor)
+            {
+                textBlock.Content = valor.ToString("#");
+            }
+            else
+            {
+                textBlock.Content = valor.ToString();
+            }
+        }
+    }
+    public class Behaviors : List<System.Windows.Interactivity.Behavior>
+    {
+    }
+    public class Triggers : List<TriggerBase>
+    {
+    }
+}
