@@ -1,0 +1,223 @@
+#!/usr/bin/env python3
+"""STAND-IN, for tests and local runs only: the outside servers the pharmacy parts call.
+
+One process on 127.0.0.1. It is an HTTP proxy for the fixed hosts that the code names
+(programs run with http_proxy/https_proxy pointing at it; https is answered after CONNECT
+with a certificate signed by a CA made here with openssl, which Mono trusts after
+`cert-sync --user <ca>`), and it also answers the addresses the App.config files name
+(http://127.0.0.1:PORT/...). Every answer is computed from the request and from the files
+of the data folder; nothing is canned.
+
+    python3 stubs/servidores.py --puerto 8765 --datos DIR [--ca DIR]
+
+It prints "puerto N" and "ca FILE" when it is ready.
+"""
+import argparse
+import html
+import http.server
+import itertools
+import os
+import socketserver
+import ssl
+import subprocess
+import sys
+import urllib.parse
+import warnings
+import xml.etree.ElementTree as ET
+
+HOSTS = ["www.primary-server.example", "www.secondary-server.example", "drogueria.delsud.com.ar",
+         "soap.validador.example", "servicios-online.example"]
+SOAP = "http://schemas.xmlsoap.org/soap/envelope/"
+NS_ADESFA = "http://autorizaciones.example/servicios/farmacias"
+NUMEROS = itertools.count(700001)
+OPCIONES = None
+
+
+# ---------------------------------------------------------------- ADESFA
+def local(tag):
+    return tag.rsplit("}", 1)[-1]
+
+
+def buscar(raiz, nombre):
+    """First element named nombre (any namespace), or None."""
+    return next((e for e in raiz.iter() if local(e.tag) == nombre), None)
+
+
+def texto(raiz, nombre):
+    e = buscar(raiz, nombre)
+    return (e.text or "").strip() if e is not None else ""
+
+
+def leer_adesfa(mensaje):
+    if isinstance(mensaje, str):
+        mensaje = mensaje.encode("utf-8")
+    return ET.fromstring(mensaje.strip().lstrip(b"\xef\xbb\xbf"))
+
+
+def respuesta_adesfa(mensaje, anular=False):
+    """ADESFA reply built from the request: its reference, its items, and a code by rule.
+
+    Rule: an item whose requested quantity is not a positive whole number is rejected, and
+    one rejected item rejects the prescription (CodRtaGeneral 1). A cancellation is confirmed
+    for the reference it names."""
+    pedido = leer_adesfa(mensaje)
+    accion = texto(pedido, "CodAccion")
+    nro = texto(pedido, "NroReferencia") or ("" if anular else str(next(NUMEROS)))
+    filas, rechazo = [], False
+    for item in (e for e in pedido.iter() if local(e.tag) == "Item"):
+        cantidad = texto(item, "CantidadSolicitada") or texto(item, "Cantidad")
+        valida = cantidad.isdigit() and int(cantidad) > 0
+        rechazo = rechazo or not valida
+        filas.append("<Item><NroItem>%s</NroItem><CodBarras>%s</CodBarras>"
+                     "<CantidadAprobada>%s</CantidadAprobada><CodRta>%d</CodRta></Item>"
+                     % (texto(item, "NroItem"), texto(item, "CodBarras"),
+                        cantidad if valida else "0", 0 if valida else 1))
+    if anular:
+        codigo, descripcion = (0, "ANULACION CONFIRMADA") if nro else (1, "SIN REFERENCIA A ANULAR")
+    else:
+        codigo, descripcion = (1, "RECHAZADA: CANTIDAD INVALIDA") if rechazo else (0, "APROBADA")
+    return ('<?xml version="1.0" encoding="UTF-8"?>\r\n<MensajeADESFA version="3.1.0">'
+            "<EncabezadoMensaje><TipoMsj>210</TipoMsj><CodAccion>%s</CodAccion>"
+            "<Prestador><Codigo>%s</Codigo></Prestador>"
+            "<Rta><CodRtaGeneral>%d</CodRtaGeneral><Descripcion>%s</Descripcion></Rta>"
+            "<NroReferencia>%s</NroReferencia></EncabezadoMensaje>"
+            "<EncabezadoReceta><Financiador><Codigo>%s</Codigo></Financiador></EncabezadoReceta>"
+            "<DetalleReceta>%s</DetalleReceta></MensajeADESFA>"
+            % (accion, texto(pedido, "Codigo"), codigo, descripcion, nro,
+               texto(buscar(pedido, "Financiador") or pedido, "Codigo"), "".join(filas)))
+
+
+def sobre(cuerpo):
+    return ('<s:Envelope xmlns:s="%s"><s:Body>%s</s:Body></s:Envelope>' % (SOAP, cuerpo)).encode("utf-8")
+
+
+def autorizaciones_adesfa(pedido):
+    """WCF service AutorizacionesAdesfa (BasicHttpBinding, data contracts)."""
+    operacion = pedido.headers.get("SOAPAction", "").strip('"').rsplit("/", 1)[-1]
+    raiz = ET.fromstring(pedido.cuerpo)
+    if not texto(raiz, "ClavePrestador"):
+        campos = "<a:Mensaje>Credenciales invalidas: falta la clave del prestador</a:Mensaje>"
+    elif operacion in ("Autorizar", "Anular"):
+        campos = "<a:MensajeAdesfa>%s</a:MensajeAdesfa>" % html.escape(
+            respuesta_adesfa(texto(raiz, "MensajeAdesfa"), operacion == "Anular"), quote=False)
+    else:
+        campos = "<a:Mensaje>Operacion %s no disponible</a:Mensaje>" % html.escape(operacion)
+    return 200, "text/xml; charset=utf-8", sobre(
+        '<{0}Response xmlns="{1}"><{0}Result xmlns:a="{1}" '
+        'xmlns:i="http://www.w3.org/2001/XMLSchema-instance">{2}</{0}Result></{0}Response>'
+        .format(operacion, NS_ADESFA, campos))
+
+
+RUTAS = {
+    ("servicios-online.example", "/adesfa/AutorizacionesAdesfa.svc"): autorizaciones_adesfa,
+}
+
+
+# ---------------------------------------------------------------- HTTP, proxy and TLS
+class Pedido:
+    def __init__(self, handler, host, url, cuerpo):
+        self.handler, self.host, self.cuerpo = handler, host, cuerpo
+        self.metodo, self.headers = handler.command, handler.headers
+        self.ruta, self.consulta = url.path, urllib.parse.parse_qs(url.query)
+
+
+class Manejador(http.server.BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"
+    host_tls = None
+
+    def log_message(self, formato, *args):
+        if OPCIONES.verbose:
+            sys.stderr.write("%s %s\n" % (self.host_tls or "", formato % args))
+
+    def do_CONNECT(self):
+        host = self.path.split(":")[0]
+        self.send_response(200, "Connection established")
+        self.end_headers()
+        conexion = self.server.tls.wrap_socket(self.connection, server_side=True)
+        type("ManejadorTLS", (Manejador,), {"host_tls": host})(conexion, self.client_address, self.server)
+        self.close_connection = True
+
+    def leer_cuerpo(self):
+        if self.headers.get("Transfer-Encoding", "").lower() == "chunked":
+            partes = []
+            while True:
+                largo = int(self.rfile.readline().split(b";")[0].strip() or b"0", 16)
+                if not largo:
+                    self.rfile.readline()
+                    return b"".join(partes)
+                partes.append(self.rfile.read(largo))
+                self.rfile.readline()
+        return self.rfile.read(int(self.headers.get("Content-Length") or 0))
+
+    def atender(self):
+        url = urllib.parse.urlsplit(self.path)
+        host = self.host_tls or url.hostname or "127.0.0.1"
+        pedido = Pedido(self, host, url, self.leer_cuerpo())
+        ruta = RUTAS.get((host if host in HOSTS else "127.0.0.1", url.path))
+        try:
+            if ruta is None:
+                respuesta = (404, "text/plain", b"no existe " + self.path.encode())
+            else:
+                respuesta = ruta(pedido)
+        except Exception as ex:  # the client sees a server error, as with a real server
+            respuesta = (500, "text/plain", ("error: %r" % ex).encode())
+        codigo, tipo, cuerpo = respuesta[:3]
+        encabezados = respuesta[3] if len(respuesta) > 3 else {}
+        self.send_response(codigo)
+        self.send_header("Content-Type", tipo)
+        self.send_header("Content-Length", str(len(cuerpo)))
+        for clave, valor in encabezados.items():
+            self.send_header(clave, valor)
+        self.end_headers()
+        if self.command != "HEAD":
+            self.wfile.write(cuerpo)
+
+    do_GET = do_POST = do_PUT = do_HEAD = atender
+
+
+class Servidor(socketserver.ThreadingMixIn, http.server.HTTPServer):
+    daemon_threads = True
+    allow_reuse_address = True
+
+
+def preparar_ca(carpeta):
+    """CA and a certificate for every fixed host, made once with openssl and kept in carpeta."""
+    os.makedirs(carpeta, exist_ok=True)
+    ca, clave, cert, llave = (os.path.join(carpeta, n) for n in ("ca.pem", "ca.key", "srv.pem", "srv.key"))
+    if not os.path.exists(cert):
+        correr = lambda *a: subprocess.run(a, check=True, capture_output=True)
+        correr("openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", clave, "-out", ca,
+               "-days", "3650", "-subj", "/CN=Servidores de prueba CA")
+        extension = os.path.join(carpeta, "ext.cnf")
+        with open(extension, "w") as f:
+            f.write("basicConstraints=CA:FALSE\nextendedKeyUsage=serverAuth\nsubjectAltName="
+                    + ",".join("DNS:" + h for h in HOSTS) + "\n")
+        correr("openssl", "req", "-newkey", "rsa:2048", "-nodes", "-keyout", llave, "-out", cert + ".csr",
+               "-subj", "/CN=servidores")
+        correr("openssl", "x509", "-req", "-in", cert + ".csr", "-CA", ca, "-CAkey", clave, "-CAcreateserial",
+               "-out", cert, "-days", "3650", "-extfile", extension)
+    contexto = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+    warnings.simplefilter("ignore", DeprecationWarning)  # old clients still ask for TLS 1.0
+    contexto.minimum_version = ssl.TLSVersion.TLSv1
+    contexto.set_ciphers("DEFAULT:@SECLEVEL=0")
+    contexto.load_cert_chain(cert, llave)
+    return ca, contexto
+
+
+def main():
+    global OPCIONES
+    p = argparse.ArgumentParser()
+    p.add_argument("--puerto", type=int, default=8765)
+    p.add_argument("--datos", default=".")
+    p.add_argument("--ca", default=os.path.join(os.path.expanduser("~"), ".cache", "servidores-stub"))
+    p.add_argument("--verbose", action="store_true")
+    OPCIONES = p.parse_args()
+    servidor = Servidor(("127.0.0.1", OPCIONES.puerto), Manejador)
+    ca, servidor.tls = preparar_ca(OPCIONES.ca)
+    print("puerto %d" % servidor.server_address[1], flush=True)
+    print("ca %s" % ca, flush=True)
+    servidor.serve_forever()
+
+
+if __name__ == "__main__":
+    main()
