@@ -1,9 +1,11 @@
 using System.Runtime;
 
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 
 using PrireBex.Infrastructure;
-using SymeNix.FTP;
+using DHAGeneral.FTP;
 using PrireBex.Models;
 using PrireBex.Services;
 using PrireBex.Infrastructure.Threading;
@@ -100,7 +102,7 @@ namespace PrireBex
             ServiceLocator.Container.RegisterType<InfoArchivosFTP>(new ContainerControlledLifetimeManager());
             // The empty InjectionConstructor makes Unity use ManejoFTP's parameterless
             // constructor.
-            ServiceLocator.Container.RegisterType<IManejoFTP, ManejoFTP>(new TransientLifetimeManager()).Configure<InjectedMembers>().ConfigureInjectionFor<ManejoFTP>(new InjectionConstructor());
+            ServiceLocator.Container.RegisterType<IManejoFTP, ManejoFTP>(new TransientLifetimeManager(), new InjectionConstructor());
 
             ServiceLocator.Container.RegisterType<ChequeadorTransferencia>(new ContainerControlledLifetimeManager());
             ServiceLocator.Container.RegisterType<ChequeoArchivoAbierto>(new ContainerControlledLifetimeManager());

@@ -8,7 +8,7 @@ using System.ServiceProcess;
 using System.Globalization;
 
 // Librerías propias
-using SymeNix.Archivos;
+using DHAGeneral.Archivos;
 
 // Librerías Microsoft
 using Microsoft.VisualBasic.Devices;

@@ -4,7 +4,7 @@ using System.Text;
 
 using System.IO;
 
-using SymeNix.Archivos;
+using DHAGeneral.Archivos;
 
 namespace PrireBex.Infrastructure
 {
