@@ -13,6 +13,9 @@ of the data folder; nothing is canned.
 It prints "puerto N" and "ca FILE" when it is ready.
 """
 import argparse
+import datetime
+import email.parser
+import email.policy
 import html
 import http.server
 import itertools
@@ -108,9 +111,81 @@ def autorizaciones_adesfa(pedido):
         .format(operacion, NS_ADESFA, campos))
 
 
+# ---------------------------------------------------------------- primary and secondary sites
+# Each site serves the folder <datos>/<host>/; a site whose folder is missing is down (503).
+def carpeta_sitio(pedido):
+    carpeta = os.path.join(OPCIONES.datos, pedido.host)
+    return carpeta if os.path.isdir(carpeta) else None
+
+
+def archivo_del_sitio(carpeta, nombre):
+    """The file a request names ("transfer|DI261214.RAR" or "transfer/DI261214.RAR"), or None."""
+    partes = [p for p in nombre.replace("|", "/").split("/") if p not in ("", ".", "..")]
+    ruta = os.path.join(carpeta, *partes) if partes else carpeta
+    return ruta if os.path.isfile(ruta) else None
+
+
+def fecha_de(ruta):
+    return datetime.datetime.fromtimestamp(os.path.getmtime(ruta)).strftime("%Y-%m-%d %H:%M:%S")
+
+
+def leer_formulario(pedido):
+    """Fields of a multipart/form-data body: name -> (filename, bytes)."""
+    mensaje = email.parser.BytesParser(policy=email.policy.default).parsebytes(
+        b"Content-Type: " + pedido.headers.get("Content-Type", "").encode() + b"\r\n\r\n" + pedido.cuerpo)
+    return {parte.get_param("name", header="content-disposition"): (parte.get_filename(), parte.get_payload(decode=True))
+            for parte in mensaje.iter_parts()}
+
+
+def guardar_subida(carpeta, nombre, datos):
+    destino = os.path.join(carpeta, "subidas")
+    os.makedirs(destino, exist_ok=True)
+    with open(os.path.join(destino, os.path.basename(nombre)), "wb") as f:
+        f.write(datos)
+
+
+def sitio(pedido):
+    carpeta = carpeta_sitio(pedido)
+    if carpeta is None:
+        return 503, "text/plain", b"sitio fuera de servicio"
+    partes = pedido.ruta.strip("/").split("/")
+    if pedido.ruta == "/getdate.php":
+        ruta = archivo_del_sitio(carpeta, pedido.consulta.get("archivo", [""])[0])
+        if ruta is None:
+            return 404, "text/plain", b"no existe"
+        return 200, "text/plain", b"", {"archivo-Date": fecha_de(ruta), "archivo-Length": str(os.path.getsize(ruta))}
+    if pedido.ruta == "/download.php":
+        ruta = archivo_del_sitio(carpeta, pedido.consulta.get("archivo", [""])[0])
+        if ruta is None:
+            return 404, "text/plain", b"no existe"
+        return 200, "application/octet-stream", open(ruta, "rb").read()
+    if pedido.ruta == "/upload.php" and pedido.metodo == "POST":
+        campos = leer_formulario(pedido)
+        guardar_subida(carpeta, campos["nombre"][1].decode(), campos["archivo"][1])
+        return 200, "text/plain", b"OK"
+    if partes[:3] == ["DescargasWebApi", "api", "ArchivoFecha"] and len(partes) == 5:
+        ruta = archivo_del_sitio(carpeta, partes[3])
+        if ruta is None:
+            return 404, "text/plain", b"no existe"
+        return 200, "text/plain", b"", {"Content-Date": fecha_de(ruta)}
+    if partes[:3] == ["DescargasWebApi", "api", "Archivos"] and len(partes) == 5:
+        if pedido.metodo == "POST":
+            guardar_subida(carpeta, partes[3], next(iter(leer_formulario(pedido).values()))[1])
+            return 200, "text/plain", b"OK"
+        ruta = archivo_del_sitio(carpeta, partes[3])
+        if ruta is None:
+            return 404, "text/plain", b"no existe"
+        return 200, "application/octet-stream", open(ruta, "rb").read()
+    ruta = archivo_del_sitio(carpeta, pedido.ruta)
+    if ruta is None:
+        return 404, "text/plain", b"no existe"
+    return 200, "application/octet-stream", open(ruta, "rb").read()
+
+
 RUTAS = {
     ("servicios-online.example", "/adesfa/AutorizacionesAdesfa.svc"): autorizaciones_adesfa,
 }
+SITIOS = {"www.primary-server.example": sitio, "www.secondary-server.example": sitio}
 
 
 # ---------------------------------------------------------------- HTTP, proxy and TLS
@@ -153,7 +228,7 @@ class Manejador(http.server.BaseHTTPRequestHandler):
         url = urllib.parse.urlsplit(self.path)
         host = self.host_tls or url.hostname or "127.0.0.1"
         pedido = Pedido(self, host, url, self.leer_cuerpo())
-        ruta = RUTAS.get((host if host in HOSTS else "127.0.0.1", url.path))
+        ruta = RUTAS.get((host if host in HOSTS else "127.0.0.1", url.path)) or SITIOS.get(host)
         try:
             if ruta is None:
                 respuesta = (404, "text/plain", b"no existe " + self.path.encode())

@@ -25,7 +25,10 @@ namespace Tests
             Puerto = int.Parse(proceso.StandardOutput.ReadLine().Split(' ')[1]);
             string ca = proceso.StandardOutput.ReadLine().Substring(3);
             Process.Start(new ProcessStartInfo("cert-sync", $"--quiet --user \"{ca}\"") { UseShellExecute = false }).WaitForExit();
+            // WCF and WebRequest take the default proxy; Mono's HttpClient reads the variables.
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Puerto);
+            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Puerto);
+            Environment.SetEnvironmentVariable("https_proxy", "http://127.0.0.1:" + Puerto);
         }
 
         public void Dispose()
@@ -88,5 +91,5 @@ namespace Tests
     }
 
     [CollectionDefinition("Servidores")]
-    public class ColeccionServidores : ICollectionFixture<Servidores> { }
+    public class ColeccionServidores : ICollectionFixture<Servidores>, ICollectionFixture<Velralix> { }
 }

@@ -47,28 +47,26 @@ namespace DHAGeneral.FTP
         public List<ArchivoFTP> getContenidoDirectorio(string Filtro, E_CampoOrdenamiento Orden)
         {
             var patron = new Regex("^" + Regex.Escape(Filtro).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
-            var nombres = new List<string>();
-            using (WebResponse respuesta = Pedido(directorio.Length > 0 ? directorio + "/" : "", WebRequestMethods.Ftp.ListDirectory).GetResponse())
+            // Listado de estilo Unix: permisos, enlaces, dueño, grupo, tamaño, mes, día, hora o año y nombre.
+            var tamanos = new Dictionary<string, long>();
+            using (WebResponse respuesta = Pedido(directorio.Length > 0 ? directorio + "/" : "", WebRequestMethods.Ftp.ListDirectoryDetails).GetResponse())
             using (var lector = new StreamReader(respuesta.GetResponseStream()))
             {
                 for (string linea; (linea = lector.ReadLine()) != null;)
                 {
-                    string nombre = linea.Trim().Split('/').Last();
-                    if (patron.IsMatch(nombre)) nombres.Add(nombre);
+                    string[] campos = linea.Split(new[] { ' ' }, 9, StringSplitOptions.RemoveEmptyEntries);
+                    if (campos.Length == 9 && !campos[0].StartsWith("d") && patron.IsMatch(campos[8]))
+                        tamanos[campos[8]] = long.Parse(campos[4]);
                 }
             }
 
             var lista = new List<ArchivoFTP>();
-            foreach (string nombre in nombres)
+            foreach (var archivo in tamanos)
             {
-                string ruta = RutaEnDirectorio(nombre);
                 DateTime fecha;
-                long tamano;
-                using (var respuesta = (FtpWebResponse)Pedido(ruta, WebRequestMethods.Ftp.GetDateTimestamp).GetResponse())
+                using (var respuesta = (FtpWebResponse)Pedido(RutaEnDirectorio(archivo.Key), WebRequestMethods.Ftp.GetDateTimestamp).GetResponse())
                     fecha = respuesta.LastModified;
-                using (var respuesta = (FtpWebResponse)Pedido(ruta, WebRequestMethods.Ftp.GetFileSize).GetResponse())
-                    tamano = respuesta.ContentLength;
-                lista.Add(new ArchivoFTP(this, directorio, nombre, (int)tamano, fecha));
+                lista.Add(new ArchivoFTP(this, directorio, archivo.Key, (int)archivo.Value, fecha));
             }
 
             if (Orden == E_CampoOrdenamiento.Fecha) return lista.OrderBy(a => a.Fecha).ToList();
