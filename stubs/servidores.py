@@ -20,6 +20,7 @@ import html
 import http.server
 import itertools
 import os
+import secrets
 import socketserver
 import ssl
 import subprocess
@@ -182,10 +183,43 @@ def sitio(pedido):
     return 200, "application/octet-stream", open(ruta, "rb").read()
 
 
+# ---------------------------------------------------------------- drugstore site (offers)
+# <datos>/drogueria.delsud.com.ar/ holds cuentas.txt (lines "customer|password|user") and the
+# spreadsheet ofertas.xls; every request is appended to accesos.log there.
+SESIONES = set()
+
+
+def drogueria(pedido):
+    carpeta = os.path.join(OPCIONES.datos, pedido.host)
+    os.makedirs(carpeta, exist_ok=True)
+    with open(os.path.join(carpeta, "accesos.log"), "a") as f:
+        f.write("%s %s\n" % (pedido.metodo, pedido.ruta))
+    cookie = pedido.headers.get("Cookie", "")
+    sesion = next((c.split("=", 1)[1] for c in cookie.replace(" ", "").split(";") if c.startswith("sesion=")), None)
+    pagina = lambda texto: (200, "text/html; charset=utf-8", ("<html><body>%s</body></html>" % texto).encode())
+    if pedido.ruta == "/Account/Login" and pedido.metodo == "POST":
+        campos = urllib.parse.parse_qs(pedido.cuerpo.decode("utf-8"), keep_blank_values=True)
+        cuenta = "|".join(campos.get(c, [""])[0] for c in ("Customer", "Password", "User"))
+        ruta_cuentas = os.path.join(carpeta, "cuentas.txt")
+        cuentas = open(ruta_cuentas).read().split() if os.path.exists(ruta_cuentas) else []
+        if cuenta not in cuentas:
+            return 200, "application/json", b'{"success":false,"message":"Usuario o clave incorrectos"}'
+        nueva = secrets.token_hex(8)
+        SESIONES.add(nueva)
+        return 200, "application/json", b'{"success":true}', {"Set-Cookie": "sesion=%s; Path=/" % nueva}
+    if pedido.ruta == "/Catalog/DownloadFile/29":
+        if sesion not in SESIONES:
+            return 401, "text/html", b"<html><body>Debe ingresar</body></html>"
+        return 200, "application/vnd.ms-excel", open(os.path.join(carpeta, "ofertas.xls"), "rb").read()
+    if pedido.ruta == "/ShoppingCart":
+        return pagina("Carrito" if sesion in SESIONES else "Debe ingresar")
+    return pagina("Drogueria")
+
+
 RUTAS = {
     ("servicios-online.example", "/adesfa/AutorizacionesAdesfa.svc"): autorizaciones_adesfa,
 }
-SITIOS = {"www.primary-server.example": sitio, "www.secondary-server.example": sitio}
+SITIOS = {"www.primary-server.example": sitio, "www.secondary-server.example": sitio, "drogueria.delsud.com.ar": drogueria}
 
 
 # ---------------------------------------------------------------- HTTP, proxy and TLS

@@ -5,6 +5,8 @@ using System.Threading;
 
 using PrireBex.Infrastructure;
 using PrireBex.Infrastructure.Threading;
+using PrireBex.Descargas;
+using PrireBex.Descargas.Drogdsud;
 
 
 namespace PrireBex.Services
@@ -167,6 +169,7 @@ namespace PrireBex.Services
                             _ChequeoFTP.ProcesarArchivosFTP();
                             _ChequeoFTP.GuardarTabla();
                         }
+                        new OfertasDrogdsud().DescargarOfertas(new ArchivoCLAVESDR().DrogueriaDelSud);
                     }
                     catch (Exception ex)
                     {

@@ -1,5 +1,9 @@
 using System;
+using System.Globalization;
+using System.IO;
+using DHAGeneral.Archivos;
 using DHAGeneral.PaginaWeb;
+using ExcelDataReader;
 
 namespace PrireBex.Descargas.Drogdsud
 {
@@ -36,9 +40,29 @@ namespace PrireBex.Descargas.Drogdsud
             }
         }
 
+        /// <summary>
+        /// Pasa la planilla descargada (encabezado y una fila por oferta: código de barras, descuento,
+        /// cantidad mínima, tipo de oferta P/C/B/E) al OFERTASD.&lt;Extension&gt; de MAESTROS.
+        /// </summary>
         private void GenerarOFERTASD(string NomArchivo, string Extension)
         {
-
+            using (var planilla = ExcelReaderFactory.CreateReader(File.OpenRead(@"H:\TMP\" + NomArchivo)))
+            using (var ofertas = new ArchivoOFERTA(@"H:\MAESTROS", Extension))
+            {
+                ManejoArchivos.EliminarArchivo(ofertas.getRutaArchivo());
+                ofertas.AbrirArchivoParaEscritura();
+                planilla.Read();
+                while (planilla.Read())
+                {
+                    string barras = Convert.ToString(planilla.GetValue(0), CultureInfo.InvariantCulture);
+                    if (String.IsNullOrWhiteSpace(barras)) continue;
+                    string tipo = Convert.ToString(planilla.GetValue(3)).Trim().ToUpper();
+                    ofertas.GrabarOFERTA(barras.Trim(), Convert.ToDecimal(planilla.GetValue(1)), Convert.ToInt32(planilla.GetValue(2)),
+                        tipo.StartsWith("C") ? ArchivoOFERTA.E_TipoAplicacionOferta.Costo :
+                        tipo.StartsWith("B") ? ArchivoOFERTA.E_TipoAplicacionOferta.Bonificado :
+                        tipo.StartsWith("E") ? ArchivoOFERTA.E_TipoAplicacionOferta.Especial : ArchivoOFERTA.E_TipoAplicacionOferta.Publico);
+                }
+            }
         }
 
         #region Miembros de ManejoPagina
