@@ -48,7 +48,7 @@ def buscar(raiz, nombre):
 
 
 def texto(raiz, nombre):
-    e = buscar(raiz, nombre)
+    e = buscar(raiz, nombre) if raiz is not None else None
     return (e.text or "").strip() if e is not None else ""
 
 
@@ -58,8 +58,9 @@ def leer_adesfa(mensaje):
     return ET.fromstring(mensaje.strip().lstrip(b"\xef\xbb\xbf"))
 
 
-def respuesta_adesfa(mensaje, anular=False):
+def respuesta_adesfa(mensaje, anular=False, prestador=None, encabezado=""):
     """ADESFA reply built from the request: its reference, its items, and a code by rule.
+    prestador replaces the provider code, encabezado is added to EncabezadoMensaje.
 
     Rule: an item whose requested quantity is not a positive whole number is rejected, and
     one rejected item rejects the prescription (CodRtaGeneral 1). A cancellation is confirmed
@@ -84,11 +85,11 @@ def respuesta_adesfa(mensaje, anular=False):
             "<EncabezadoMensaje><TipoMsj>210</TipoMsj><CodAccion>%s</CodAccion>"
             "<Prestador><Codigo>%s</Codigo></Prestador>"
             "<Rta><CodRtaGeneral>%d</CodRtaGeneral><Descripcion>%s</Descripcion></Rta>"
-            "<NroReferencia>%s</NroReferencia></EncabezadoMensaje>"
+            "<NroReferencia>%s</NroReferencia>%s</EncabezadoMensaje>"
             "<EncabezadoReceta><Financiador><Codigo>%s</Codigo></Financiador></EncabezadoReceta>"
             "<DetalleReceta>%s</DetalleReceta></MensajeADESFA>"
-            % (accion, texto(pedido, "Codigo"), codigo, descripcion, nro,
-               texto(buscar(pedido, "Financiador") or pedido, "Codigo"), "".join(filas)))
+            % (accion, prestador or texto(buscar(pedido, "Prestador"), "Codigo"), codigo, descripcion, nro, encabezado,
+               texto(buscar(pedido, "Financiador"), "Codigo"), "".join(filas)))
 
 
 def sobre(cuerpo):
@@ -216,9 +217,62 @@ def drogueria(pedido):
     return pagina("Drogueria")
 
 
+# ---------------------------------------------------------------- validators of 002 (MIDERIO)
+def mensaje_del_sobre(raiz, parte=None):
+    """The ADESFA request inside a SOAP body: raw child elements, or escaped text of a part."""
+    if parte is not None:
+        return texto(raiz, parte)
+    return ET.tostring(buscar(raiz, "MensajeADESFA"))
+
+
+def sobre_rpc(operacion, espacio, parte, contenido):
+    """rpc SOAP reply with one string part, in the service's namespace as the client writes its own."""
+    return ('<SOAP-ENV:Envelope xmlns:SOAP-ENV="%s" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" '
+            'xmlns:xsd="http://www.w3.org/2001/XMLSchema"><SOAP-ENV:Body><%sResponse xmlns="%s">'
+            '<%s xsi:type="xsd:string">%s</%s></%sResponse></SOAP-ENV:Body></SOAP-ENV:Envelope>'
+            % (SOAP, operacion, espacio, parte, html.escape(contenido, quote=False), parte, operacion)).encode("utf-8")
+
+
+def cofa(pedido):
+    """COFA validarXML (rpc/encoded), reply in the part respuesta."""
+    raiz = ET.fromstring(pedido.cuerpo)
+    return 200, "text/xml; charset=utf-8", sobre_rpc("validarXML", "urn:Validacion", "respuesta",
+                                                      respuesta_adesfa(mensaje_del_sobre(raiz, "mensaje")))
+
+
+def norrelia(pedido):
+    """NORRELIA validarReceta / anularReceta (rpc/encoded), reply in an s-gensym3 part."""
+    operacion = pedido.headers.get("SOAPAction", "").strip('"').rsplit("#", 1)[-1]
+    raiz = ET.fromstring(pedido.cuerpo)
+    return 200, "text/xml; charset=utf-8", sobre_rpc(operacion, "urn:ValidarRecetaHandler", "s-gensym3",
+                                                      respuesta_adesfa(mensaje_del_sobre(raiz, "xml"), operacion == "anularReceta"))
+
+
+def validador_soap(pedido, prestador=None, con_terminal=False):
+    """A validator that takes the message as raw XML inside validar and answers it escaped."""
+    raiz = ET.fromstring(pedido.cuerpo)
+    terminal = buscar(raiz, "Terminal")
+    encabezado = ET.tostring(terminal, encoding="unicode") if con_terminal and terminal is not None else ""
+    mensaje = mensaje_del_sobre(raiz)
+    prestador = prestador(leer_adesfa(mensaje)) if prestador else None
+    respuesta = respuesta_adesfa(mensaje, texto(raiz, "CodAccion") == "20010", prestador, encabezado)
+    return 200, "text/xml; charset=utf-8", sobre(
+        "<validarResponse><return>%s</return></validarResponse>" % html.escape(respuesta, quote=False))
+
+
+def concentrador(pedido):
+    """The PAMI concentrador: it knows the pharmacy by its own number (9 and the pharmacy's code)
+    and sends the request's Terminal back."""
+    return validador_soap(pedido, lambda m: "9" + texto(buscar(m, "Prestador"), "Codigo"), True)
+
+
 RUTAS = {
     ("servicios-online.example", "/adesfa/AutorizacionesAdesfa.svc"): autorizaciones_adesfa,
+    ("127.0.0.1", "/cofa/validacion"): cofa,
+    ("127.0.0.1", "/norrelia/ValidarRecetaHandler"): norrelia,
+    ("soap.validador.example", "/"): concentrador,
 }
+RUTAS.update({("127.0.0.1", "/validador/" + n): validador_soap for n in ("art", "ospical", "ospbb", "policia")})
 SITIOS = {"www.primary-server.example": sitio, "www.secondary-server.example": sitio, "drogueria.delsud.com.ar": drogueria}
 
 

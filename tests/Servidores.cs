@@ -14,15 +14,16 @@ namespace Tests
     {
         public static readonly string Raiz = BuscarRaiz();
         public string Datos { get; } = Temporal();
-        public int Puerto { get; }
+        /// <summary>The port that tests/App.config names for the stand-in server.</summary>
+        public const int Puerto = 18765;
         private readonly Process proceso;
 
         public Servidores()
         {
             proceso = Process.Start(new ProcessStartInfo("python3",
-                $"\"{Path.Combine(Raiz, "stubs", "servidores.py")}\" --puerto 0 --datos \"{Datos}\"")
+                $"\"{Path.Combine(Raiz, "stubs", "servidores.py")}\" --puerto {Puerto} --datos \"{Datos}\"")
             { UseShellExecute = false, RedirectStandardOutput = true });
-            Puerto = int.Parse(proceso.StandardOutput.ReadLine().Split(' ')[1]);
+            proceso.StandardOutput.ReadLine();
             string ca = proceso.StandardOutput.ReadLine().Substring(3);
             Process.Start(new ProcessStartInfo("cert-sync", $"--quiet --user \"{ca}\"") { UseShellExecute = false }).WaitForExit();
             // WCF and WebRequest take the default proxy; Mono's HttpClient reads the variables.
