@@ -58,9 +58,10 @@ def leer_adesfa(mensaje):
     return ET.fromstring(mensaje.strip().lstrip(b"\xef\xbb\xbf"))
 
 
-def respuesta_adesfa(mensaje, anular=False, prestador=None, encabezado=""):
+def respuesta_adesfa(mensaje, anular=False, prestador=None, encabezado="", nota=""):
     """ADESFA reply built from the request: its reference, its items, and a code by rule.
-    prestador replaces the provider code, encabezado is added to EncabezadoMensaje.
+    prestador replaces the provider code, encabezado is added to EncabezadoMensaje, nota is
+    the Rta's Mensaje.
 
     Rule: an item whose requested quantity is not a positive whole number is rejected, and
     one rejected item rejects the prescription (CodRtaGeneral 1). A cancellation is confirmed
@@ -84,11 +85,11 @@ def respuesta_adesfa(mensaje, anular=False, prestador=None, encabezado=""):
     return ('<?xml version="1.0" encoding="UTF-8"?>\r\n<MensajeADESFA version="3.1.0">'
             "<EncabezadoMensaje><TipoMsj>210</TipoMsj><CodAccion>%s</CodAccion>"
             "<Prestador><Codigo>%s</Codigo></Prestador>"
-            "<Rta><CodRtaGeneral>%d</CodRtaGeneral><Descripcion>%s</Descripcion></Rta>"
+            "<Rta><CodRtaGeneral>%d</CodRtaGeneral><Descripcion>%s</Descripcion><Mensaje>%s</Mensaje></Rta>"
             "<NroReferencia>%s</NroReferencia>%s</EncabezadoMensaje>"
             "<EncabezadoReceta><Financiador><Codigo>%s</Codigo></Financiador></EncabezadoReceta>"
             "<DetalleReceta>%s</DetalleReceta></MensajeADESFA>"
-            % (accion, prestador or texto(buscar(pedido, "Prestador"), "Codigo"), codigo, descripcion, nro, encabezado,
+            % (accion, prestador or texto(buscar(pedido, "Prestador"), "Codigo"), codigo, descripcion, html.escape(nota), nro, encabezado,
                texto(buscar(pedido, "Financiador"), "Codigo"), "".join(filas)))
 
 
@@ -266,11 +267,31 @@ def concentrador(pedido):
     return validador_soap(pedido, lambda m: "9" + texto(buscar(m, "Prestador"), "Codigo"), True)
 
 
+# ---------------------------------------------------------------- IMED and FARMALINK (003)
+# SOAP operations that carry the ADESFA message escaped in MensajeAdesfa; FARMALINK also takes a
+# Credencial, checked against the lines "usuario;clave" of <datos>/farmalink/cuentas.txt.
+def autorizador(pedido, con_credencial):
+    raiz = ET.fromstring(pedido.cuerpo)
+    operacion = local(buscar(raiz, "Body")[0].tag)
+    if con_credencial:
+        ruta = os.path.join(OPCIONES.datos, "farmalink", "cuentas.txt")
+        cuentas = open(ruta).read().split() if os.path.exists(ruta) else []
+        if "%s;%s" % (texto(raiz, "Usuario"), texto(raiz, "Clave")) not in cuentas:
+            return 500, "text/xml; charset=utf-8", sobre(
+                "<s:Fault><faultcode>s:Client</faultcode><faultstring>Credencial invalida para %s</faultstring></s:Fault>"
+                % html.escape(texto(raiz, "Usuario")))
+    respuesta = respuesta_adesfa(texto(raiz, "MensajeAdesfa"), operacion.startswith("Anulacion"), nota=operacion)
+    return 200, "text/xml; charset=utf-8", sobre('<{0}Response xmlns="http://autorizador.example/adesfa"><{0}Result>{1}</{0}Result></{0}Response>'
+                                                 .format(operacion, html.escape(respuesta, quote=False)))
+
+
 RUTAS = {
     ("servicios-online.example", "/adesfa/AutorizacionesAdesfa.svc"): autorizaciones_adesfa,
     ("127.0.0.1", "/cofa/validacion"): cofa,
     ("127.0.0.1", "/norrelia/ValidarRecetaHandler"): norrelia,
     ("soap.validador.example", "/"): concentrador,
+    ("127.0.0.1", "/imed/autorizador"): lambda pedido: autorizador(pedido, False),
+    ("127.0.0.1", "/farmalink/autorizador"): lambda pedido: autorizador(pedido, True),
 }
 RUTAS.update({("127.0.0.1", "/validador/" + n): validador_soap for n in ("art", "ospical", "ospbb", "policia")})
 SITIOS = {"www.primary-server.example": sitio, "www.secondary-server.example": sitio, "drogueria.delsud.com.ar": drogueria}
