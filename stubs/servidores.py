@@ -83,13 +83,13 @@ def respuesta_adesfa(mensaje, anular=False, prestador=None, encabezado="", nota=
     else:
         codigo, descripcion = (1, "RECHAZADA: CANTIDAD INVALIDA") if rechazo else (0, "APROBADA")
     return ('<?xml version="1.0" encoding="UTF-8"?>\r\n<MensajeADESFA version="3.1.0">'
-            "<EncabezadoMensaje><TipoMsj>210</TipoMsj><CodAccion>%s</CodAccion>"
+            "<EncabezadoMensaje><TipoMsj>210</TipoMsj><CodAccion>%s</CodAccion>%s"
             "<Prestador><Codigo>%s</Codigo></Prestador>"
             "<Rta><CodRtaGeneral>%d</CodRtaGeneral><Descripcion>%s</Descripcion><Mensaje>%s</Mensaje></Rta>"
-            "<NroReferencia>%s</NroReferencia>%s</EncabezadoMensaje>"
+            "<NroReferencia>%s</NroReferencia></EncabezadoMensaje>"
             "<EncabezadoReceta><Financiador><Codigo>%s</Codigo></Financiador></EncabezadoReceta>"
             "<DetalleReceta>%s</DetalleReceta></MensajeADESFA>"
-            % (accion, prestador or texto(buscar(pedido, "Prestador"), "Codigo"), codigo, descripcion, html.escape(nota), nro, encabezado,
+            % (accion, encabezado, prestador or texto(buscar(pedido, "Prestador"), "Codigo"), codigo, descripcion, html.escape(nota), nro,
                texto(buscar(pedido, "Financiador"), "Codigo"), "".join(filas)))
 
 
