@@ -29,9 +29,12 @@ namespace DHAGeneral.Archivos
             LimpiarRegistro();
         }
 
+        /// <summary>
+        /// Ruta del archivo con el separador de esta máquina (las rutas de los llamadores usan '\').
+        /// </summary>
         public string getRutaArchivo()
         {
-            return Path.Combine(Directorio, NombreArchivo);
+            return Path.Combine(Directorio, NombreArchivo).Replace('\\', Path.DirectorySeparatorChar);
         }
 
         public bool ExisteArchivo()

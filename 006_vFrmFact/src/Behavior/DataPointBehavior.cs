@@ -42,7 +42,7 @@ namespace vFrmFact.Behavior
     public class Behaviors : List<System.Windows.Interactivity.Behavior>
     {
     }
-    public class Triggers : List<TriggerBase>
+    public class Triggers : List<System.Windows.Interactivity.TriggerBase>
     {
     }
 }

@@ -10,6 +10,7 @@ using System.Windows;
 using System.IO;
 using DHAGeneral;
 using DHAGeneral.Archivos;
+using DHAGeneral.Archivos.ViewModel;
 using DHAGeneral.Descompresor;
 using vFrmFact.Model;
 

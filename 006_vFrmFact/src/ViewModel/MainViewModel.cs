@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight;
-using vFrmFact.Infrastructure.Ambiente;
+using static vFrmFact.Infrastructure.Ambiente;
 using vFrmFact.Model;
 using vFrmFact.Services;
 using System.Windows;
@@ -723,7 +723,7 @@ namespace vFrmFact.ViewModel
         /// changes reach the view only while Parametros.VisualizaCambios is true. Otherwise the new
         /// values are still stored but not announced, so the view can fall behind the model.
         /// </summary>
-        protected override sealed void RaisePropertyChanged(string propertyName)
+        public override sealed void RaisePropertyChanged(string propertyName)
         {
            // Because each setter skips equal values, a value stored while notifications are off is
            // not announced again when the same value arrives later. The view only catches up when
