@@ -51,6 +51,14 @@ namespace Tests
             return ruta;
         }
 
+        /// <summary>A validator's IDA, RTA and BKP folders in a new temporary folder.</summary>
+        public static (DirectoryInfo Ida, DirectoryInfo Rta, DirectoryInfo Bkp) Carpetas()
+        {
+            string raiz = Temporal();
+            return (Directory.CreateDirectory(Path.Combine(raiz, "IDA")), Directory.CreateDirectory(Path.Combine(raiz, "RTA")),
+                Directory.CreateDirectory(Path.Combine(raiz, "BKP")));
+        }
+
         /// <summary>Sets an appSettings value for the code under test. Mono builds AppSettings anew on
         /// each read from the Configuration it keeps, so that one is changed.</summary>
         public static void Configurar(string clave, string valor)

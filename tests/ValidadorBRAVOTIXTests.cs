@@ -12,10 +12,7 @@ namespace Tests
 
         public ValidadorBRAVOTIXTests()
         {
-            string raiz = Servidores.Temporal();
-            ida = Directory.CreateDirectory(Path.Combine(raiz, "IDA"));
-            rta = Directory.CreateDirectory(Path.Combine(raiz, "RTA"));
-            bkp = Directory.CreateDirectory(Path.Combine(raiz, "BKP"));
+            (ida, rta, bkp) = Servidores.Carpetas();
         }
 
         private XmlDocument Enviar(string nombre, string xml)

@@ -20,10 +20,7 @@ namespace Tests
 
         public ValidadorIMEDTests(Servidores servidores)
         {
-            string raiz = Servidores.Temporal();
-            ida = Directory.CreateDirectory(Path.Combine(raiz, "IDA"));
-            rta = Directory.CreateDirectory(Path.Combine(raiz, "RTA"));
-            bkp = Directory.CreateDirectory(Path.Combine(raiz, "BKP"));
+            (ida, rta, bkp) = Servidores.Carpetas();
             Directory.CreateDirectory(Path.Combine(servidores.Datos, "farmalink"));
             File.WriteAllText(Path.Combine(servidores.Datos, "farmalink", "cuentas.txt"), "farmacia123;clave123\n");
         }

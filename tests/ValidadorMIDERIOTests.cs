@@ -12,10 +12,7 @@ namespace Tests
 
         public ValidadorMIDERIOTests()
         {
-            string raiz = Servidores.Temporal();
-            ida = Directory.CreateDirectory(Path.Combine(raiz, "IDA"));
-            rta = Directory.CreateDirectory(Path.Combine(raiz, "RTA"));
-            bkp = Directory.CreateDirectory(Path.Combine(raiz, "BKP"));
+            (ida, rta, bkp) = Servidores.Carpetas();
         }
 
         private string Enviar(string nombre, string xml)
