@@ -76,11 +76,6 @@ namespace DHAGeneral.Archivos
             RegistroNumero = Numero;
         }
 
-        public int getRegistroNumero()
-        {
-            return RegistroNumero;
-        }
-
         /// <summary>
         /// Lee el registro actual; devuelve false pasado el final del archivo.
         /// Un registro incompleto al final se completa con espacios.

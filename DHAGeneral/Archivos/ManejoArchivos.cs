@@ -23,7 +23,7 @@ namespace DHAGeneral.Archivos
             }
         }
 
-        public static void CopiarArchivo(string Origen, string Destino, bool IgnorarErrores = true)
+        public static void CopiarArchivo(string Origen, string Destino, bool IgnorarErrores)
         {
             try
             {
