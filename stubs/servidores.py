@@ -132,6 +132,11 @@ def fecha_de(ruta):
     return datetime.datetime.fromtimestamp(os.path.getmtime(ruta)).strftime("%Y-%m-%d %H:%M:%S")
 
 
+def cuentas(ruta):
+    """The accounts a run gives a stand-in: the words of the file, none when it is missing."""
+    return open(ruta).read().split() if os.path.exists(ruta) else []
+
+
 def leer_formulario(pedido):
     """Fields of a multipart/form-data body: name -> (filename, bytes)."""
     mensaje = email.parser.BytesParser(policy=email.policy.default).parsebytes(
@@ -152,36 +157,27 @@ def sitio(pedido):
     if carpeta is None:
         return 503, "text/plain", b"sitio fuera de servicio"
     partes = pedido.ruta.strip("/").split("/")
-    if pedido.ruta == "/getdate.php":
-        ruta = archivo_del_sitio(carpeta, pedido.consulta.get("archivo", [""])[0])
-        if ruta is None:
-            return 404, "text/plain", b"no existe"
-        return 200, "text/plain", b"", {"archivo-Date": fecha_de(ruta), "archivo-Length": str(os.path.getsize(ruta))}
-    if pedido.ruta == "/download.php":
-        ruta = archivo_del_sitio(carpeta, pedido.consulta.get("archivo", [""])[0])
-        if ruta is None:
-            return 404, "text/plain", b"no existe"
-        return 200, "application/octet-stream", open(ruta, "rb").read()
+    api = partes[:3] if len(partes) == 5 else []
     if pedido.ruta == "/upload.php" and pedido.metodo == "POST":
         campos = leer_formulario(pedido)
         guardar_subida(carpeta, campos["nombre"][1].decode(), campos["archivo"][1])
         return 200, "text/plain", b"OK"
-    if partes[:3] == ["DescargasWebApi", "api", "ArchivoFecha"] and len(partes) == 5:
-        ruta = archivo_del_sitio(carpeta, partes[3])
-        if ruta is None:
-            return 404, "text/plain", b"no existe"
-        return 200, "text/plain", b"", {"Content-Date": fecha_de(ruta)}
-    if partes[:3] == ["DescargasWebApi", "api", "Archivos"] and len(partes) == 5:
-        if pedido.metodo == "POST":
-            guardar_subida(carpeta, partes[3], next(iter(leer_formulario(pedido).values()))[1])
-            return 200, "text/plain", b"OK"
-        ruta = archivo_del_sitio(carpeta, partes[3])
-        if ruta is None:
-            return 404, "text/plain", b"no existe"
-        return 200, "application/octet-stream", open(ruta, "rb").read()
-    ruta = archivo_del_sitio(carpeta, pedido.ruta)
+    if api == ["DescargasWebApi", "api", "Archivos"] and pedido.metodo == "POST":
+        guardar_subida(carpeta, partes[3], next(iter(leer_formulario(pedido).values()))[1])
+        return 200, "text/plain", b"OK"
+    if pedido.ruta in ("/getdate.php", "/download.php"):
+        nombre = pedido.consulta.get("archivo", [""])[0]
+    elif api in (["DescargasWebApi", "api", "ArchivoFecha"], ["DescargasWebApi", "api", "Archivos"]):
+        nombre = partes[3]
+    else:
+        nombre = pedido.ruta
+    ruta = archivo_del_sitio(carpeta, nombre)
     if ruta is None:
         return 404, "text/plain", b"no existe"
+    if pedido.ruta == "/getdate.php":
+        return 200, "text/plain", b"", {"archivo-Date": fecha_de(ruta), "archivo-Length": str(os.path.getsize(ruta))}
+    if api == ["DescargasWebApi", "api", "ArchivoFecha"]:
+        return 200, "text/plain", b"", {"Content-Date": fecha_de(ruta)}
     return 200, "application/octet-stream", open(ruta, "rb").read()
 
 
@@ -202,9 +198,7 @@ def drogueria(pedido):
     if pedido.ruta == "/Account/Login" and pedido.metodo == "POST":
         campos = urllib.parse.parse_qs(pedido.cuerpo.decode("utf-8"), keep_blank_values=True)
         cuenta = "|".join(campos.get(c, [""])[0] for c in ("Customer", "Password", "User"))
-        ruta_cuentas = os.path.join(carpeta, "cuentas.txt")
-        cuentas = open(ruta_cuentas).read().split() if os.path.exists(ruta_cuentas) else []
-        if cuenta not in cuentas:
+        if cuenta not in cuentas(os.path.join(carpeta, "cuentas.txt")):
             return 200, "application/json", b'{"success":false,"message":"Usuario o clave incorrectos"}'
         nueva = secrets.token_hex(8)
         SESIONES.add(nueva)
@@ -274,9 +268,7 @@ def autorizador(pedido, con_credencial):
     raiz = ET.fromstring(pedido.cuerpo)
     operacion = local(buscar(raiz, "Body")[0].tag)
     if con_credencial:
-        ruta = os.path.join(OPCIONES.datos, "farmalink", "cuentas.txt")
-        cuentas = open(ruta).read().split() if os.path.exists(ruta) else []
-        if "%s;%s" % (texto(raiz, "Usuario"), texto(raiz, "Clave")) not in cuentas:
+        if "%s;%s" % (texto(raiz, "Usuario"), texto(raiz, "Clave")) not in cuentas(os.path.join(OPCIONES.datos, "farmalink", "cuentas.txt")):
             return 500, "text/xml; charset=utf-8", sobre(
                 "<s:Fault><faultcode>s:Client</faultcode><faultstring>Credencial invalida para %s</faultstring></s:Fault>"
                 % html.escape(texto(raiz, "Usuario")))
