@@ -24,7 +24,6 @@ import secrets
 import socketserver
 import ssl
 import subprocess
-import sys
 import urllib.parse
 import warnings
 import xml.etree.ElementTree as ET
@@ -138,10 +137,10 @@ def cuentas(ruta):
 
 
 def leer_formulario(pedido):
-    """Fields of a multipart/form-data body: name -> (filename, bytes)."""
+    """Fields of a multipart/form-data body: name -> bytes."""
     mensaje = email.parser.BytesParser(policy=email.policy.default).parsebytes(
         b"Content-Type: " + pedido.headers.get("Content-Type", "").encode() + b"\r\n\r\n" + pedido.cuerpo)
-    return {parte.get_param("name", header="content-disposition"): (parte.get_filename(), parte.get_payload(decode=True))
+    return {parte.get_param("name", header="content-disposition"): parte.get_payload(decode=True)
             for parte in mensaje.iter_parts()}
 
 
@@ -160,10 +159,10 @@ def sitio(pedido):
     api = partes[:3] if len(partes) == 5 else []
     if pedido.ruta == "/upload.php" and pedido.metodo == "POST":
         campos = leer_formulario(pedido)
-        guardar_subida(carpeta, campos["nombre"][1].decode(), campos["archivo"][1])
+        guardar_subida(carpeta, campos["nombre"].decode(), campos["archivo"])
         return 200, "text/plain", b"OK"
     if api == ["DescargasWebApi", "api", "Archivos"] and pedido.metodo == "POST":
-        guardar_subida(carpeta, partes[3], next(iter(leer_formulario(pedido).values()))[1])
+        guardar_subida(carpeta, partes[3], next(iter(leer_formulario(pedido).values())))
         return 200, "text/plain", b"OK"
     if pedido.ruta in ("/getdate.php", "/download.php"):
         nombre = pedido.consulta.get("archivo", [""])[0]
@@ -209,7 +208,9 @@ def drogueria(pedido):
         return 200, "application/vnd.ms-excel", open(os.path.join(carpeta, "ofertas.xls"), "rb").read()
     if pedido.ruta == "/ShoppingCart":
         return pagina("Carrito" if sesion in SESIONES else "Debe ingresar")
-    return pagina("Drogueria")
+    if pedido.ruta in ("/", "/Home/Index"):
+        return pagina("Drogueria")
+    return 404, "text/plain", b"no existe"
 
 
 # ---------------------------------------------------------------- validators of 002 (MIDERIO)
@@ -292,7 +293,7 @@ SITIOS = {"www.primary-server.example": sitio, "www.secondary-server.example": s
 # ---------------------------------------------------------------- HTTP, proxy and TLS
 class Pedido:
     def __init__(self, handler, host, url, cuerpo):
-        self.handler, self.host, self.cuerpo = handler, host, cuerpo
+        self.host, self.cuerpo = host, cuerpo
         self.metodo, self.headers = handler.command, handler.headers
         self.ruta, self.consulta = url.path, urllib.parse.parse_qs(url.query)
 
@@ -302,8 +303,7 @@ class Manejador(http.server.BaseHTTPRequestHandler):
     host_tls = None
 
     def log_message(self, formato, *args):
-        if OPCIONES.verbose:
-            sys.stderr.write("%s %s\n" % (self.host_tls or "", formato % args))
+        pass
 
     def do_CONNECT(self):
         host = self.path.split(":")[0]
@@ -345,10 +345,9 @@ class Manejador(http.server.BaseHTTPRequestHandler):
         for clave, valor in encabezados.items():
             self.send_header(clave, valor)
         self.end_headers()
-        if self.command != "HEAD":
-            self.wfile.write(cuerpo)
+        self.wfile.write(cuerpo)
 
-    do_GET = do_POST = do_PUT = do_HEAD = atender
+    do_GET = do_POST = atender
 
 
 class Servidor(socketserver.ThreadingMixIn, http.server.HTTPServer):
@@ -386,7 +385,6 @@ def main():
     p.add_argument("--puerto", type=int, default=8765)
     p.add_argument("--datos", default=".")
     p.add_argument("--ca", default=os.path.join(os.path.expanduser("~"), ".cache", "servidores-stub"))
-    p.add_argument("--verbose", action="store_true")
     OPCIONES = p.parse_args()
     servidor = Servidor(("127.0.0.1", OPCIONES.puerto), Manejador)
     ca, servidor.tls = preparar_ca(OPCIONES.ca)

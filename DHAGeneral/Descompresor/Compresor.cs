@@ -126,7 +126,7 @@ namespace DHAGeneral.Descompresor
             Directory.CreateDirectory(Path.GetDirectoryName(Destino));
             using (FileStream salida = File.Create(Destino))
                 Entrada.WriteTo(salida);
-            return new ArchivoComprimido { Nombre = Path.GetFileName(RutaInterna), RutaInterna = RutaInterna, ArchivoDestino = new FileInfo(Destino) };
+            return new ArchivoComprimido { Nombre = Path.GetFileName(RutaInterna), ArchivoDestino = new FileInfo(Destino) };
         }
 
         /// <summary>

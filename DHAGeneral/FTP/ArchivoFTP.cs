@@ -8,7 +8,6 @@ namespace DHAGeneral.FTP
     /// </summary>
     public class ArchivoFTP
     {
-        public ManejoFTP Servidor { get; private set; }
         public string DirectorioFTP { get; private set; }
         public string Nombre { get; private set; }
         public int Tamano { get; set; }
@@ -17,7 +16,6 @@ namespace DHAGeneral.FTP
 
         public ArchivoFTP(ManejoFTP Servidor, string DirectorioFTP, string Nombre, int Tamano, DateTime Fecha)
         {
-            this.Servidor = Servidor;
             this.DirectorioFTP = DirectorioFTP ?? "";
             this.Nombre = Nombre;
             this.Tamano = Tamano;

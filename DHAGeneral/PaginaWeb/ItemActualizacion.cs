@@ -3,7 +3,7 @@ using System;
 namespace DHAGeneral.PaginaWeb
 {
     /// <summary>
-    /// Un archivo a descargar de una página: su dirección, su nombre, su fecha y, en Contenido,
+    /// Un archivo a descargar de una página: su dirección y, en Contenido,
     /// la ruta local donde se guarda. Cada cambio de Estado se avisa a la página.
     /// </summary>
     public class ItemActualizacion
@@ -14,16 +14,12 @@ namespace DHAGeneral.PaginaWeb
         private E_TipoEstado estado = E_TipoEstado.Pendiente;
 
         public string Ruta { get; private set; }
-        public string Nombre { get; private set; }
-        public DateTime Fecha { get; private set; }
         public string Contenido { get; set; }
 
         public ItemActualizacion(ManejoPagina Pagina, string Ruta, string Nombre, DateTime Fecha, string Contenido)
         {
             this.pagina = Pagina;
             this.Ruta = Ruta;
-            this.Nombre = Nombre;
-            this.Fecha = Fecha;
             this.Contenido = Contenido;
         }
 

@@ -14,16 +14,12 @@ namespace DHAGeneral.PaginaWeb
         private CookieContainer cookies = new CookieContainer();
         private bool conectado;
 
-        public string Host { get; private set; }
-        public string UrlBase { get; private set; }
         public string TipoContenido { get; set; }
         public string XRequestedWith { get; set; }
         public string UserAgent { get; set; }
 
         protected ManejoPagina(string Host, string UrlBase)
         {
-            this.Host = Host;
-            this.UrlBase = UrlBase;
             TipoContenido = "application/x-www-form-urlencoded";
             XRequestedWith = "";
             UserAgent = "";

@@ -6,7 +6,6 @@ namespace ValidadorWSFARMALINK
     /// </summary>
     public class CredencialFarmalink
     {
-        public string CodigoPrestador { get; private set; }
         public string Usuario { get; private set; }
         public string Clave { get; private set; }
         public string CodigoFarmacia { get; private set; }
@@ -14,7 +13,6 @@ namespace ValidadorWSFARMALINK
 
         public CredencialFarmalink(string CodigoPrestador, string Usuario, string Clave, string CodigoFarmacia, string ClaveSoftware)
         {
-            this.CodigoPrestador = CodigoPrestador;
             this.Usuario = Usuario;
             this.Clave = Clave;
             this.CodigoFarmacia = CodigoFarmacia;
