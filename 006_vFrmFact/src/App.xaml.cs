@@ -80,6 +80,8 @@ namespace vFrmFact
 			base.OnStartup(e);
 
 			MainWindowRapidoRenglon win = new MainWindowRapidoRenglon();
+
+			MainWindowRapidoBrdDer winDer = new MainWindowRapidoBrdDer();
 			  
 			MainWindow mainWindow = new MainWindow();
 

@@ -45,4 +45,24 @@ namespace vFrmFact.Behavior
     public class Triggers : List<System.Windows.Interactivity.TriggerBase>
     {
     }
+    /// <summary>
+    /// Lets a style setter attach Behaviors: each element the style reaches gets its own copy of
+    /// every behavior in the list, since a behavior attaches to one element only.
+    /// </summary>
+    public static class SupplementaryInteraction
+    {
+        public static readonly DependencyProperty BehaviorsProperty = DependencyProperty.RegisterAttached(
+            "Behaviors", typeof(Behaviors), typeof(SupplementaryInteraction), new PropertyMetadata(null, OnBehaviorsChanged));
+
+        public static Behaviors GetBehaviors(DependencyObject obj) { return (Behaviors)obj.GetValue(BehaviorsProperty); }
+
+        public static void SetBehaviors(DependencyObject obj, Behaviors value) { obj.SetValue(BehaviorsProperty, value); }
+
+        private static void OnBehaviorsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var behaviors = Interaction.GetBehaviors(d);
+            foreach (var behavior in (Behaviors)e.NewValue)
+                behaviors.Add((System.Windows.Interactivity.Behavior)behavior.Clone());
+        }
+    }
 }

@@ -263,6 +263,7 @@ namespace vFrmFact.Services
                                this.Chiche.MensajeIzqCUIDADO = ArchChiche.MensajeIzqCUIDADO;
 
                                this.Chiche.MensajeDer = ArchChiche.MensajeDer;
+                               this.Chiche.MensajeCentral = ArchChiche.MensajeCentral;
 
                                 
                                //********** Visibilidad dependiendo de lo que haya cambiado

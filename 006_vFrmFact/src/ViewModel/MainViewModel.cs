@@ -146,7 +146,7 @@ namespace vFrmFact.ViewModel
 
         /// <summary>
         /// Runs on each screen-data change from the service. It copies the flags, then derives the
-        /// row and left-box borders from Posicion.
+        /// row, left-box and right-box borders from Posicion.
         /// </summary>
         void CHICHE_CambioDatosPantalla(object sender, Pantalla DatosPantalla)
         {
@@ -190,6 +190,12 @@ namespace vFrmFact.ViewModel
             BordeIzqHeight = DatosPantalla.Posicion.Height - DatosPantalla.Posicion.MargenCuadroIzquierdo.Bottom - DatosPantalla.Posicion.MargenCuadroIzquierdo.Top;
             BordeIzqLeft = DatosPantalla.Posicion.Left;
             BordeIzqWidth = DatosPantalla.Posicion.Width;
+            // The right box keeps its margins on all four sides, from column 42 to two columns
+            // before the right edge.
+            BordeDerTop = DatosPantalla.Posicion.Top + DatosPantalla.Posicion.MargenCuadroDerecho.Top;
+            BordeDerHeight = DatosPantalla.Posicion.Height - DatosPantalla.Posicion.MargenCuadroDerecho.Bottom - DatosPantalla.Posicion.MargenCuadroDerecho.Top;
+            BordeDerLeft = DatosPantalla.Posicion.Left + DatosPantalla.Posicion.MargenCuadroDerecho.Left;
+            BordeDerWidth = DatosPantalla.Posicion.Width - DatosPantalla.Posicion.MargenCuadroDerecho.Left - DatosPantalla.Posicion.MargenCuadroDerecho.Right;
             // Same rule as the row: the boxes are shown only when the screen itself is visible.
             CuadrosVisible = DatosPantalla.CuadrosVisible;
             if (!(DatosPantalla.PantallaVisible))

@@ -61,6 +61,24 @@ namespace System.Windows.Controls.DataVisualization.Charting
         public ObservableCollection<object> LegendItems { get; } = new ObservableCollection<object>();
         public ISeriesHost SeriesHost { get; set; }
         public object ActualIndependentAxis { get; protected set; }
+        public string IndependentValuePath { get; set; }
+        public string DependentValuePath { get; set; }
+
+        public static readonly DependencyProperty ItemsSourceProperty =
+            DependencyProperty.Register("ItemsSource", typeof(System.Collections.IEnumerable), typeof(ColumnSeries));
+        public System.Collections.IEnumerable ItemsSource
+        {
+            get { return (System.Collections.IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
+
+        public static readonly DependencyProperty DataPointStyleProperty =
+            DependencyProperty.Register("DataPointStyle", typeof(Style), typeof(ColumnSeries));
+        public Style DataPointStyle
+        {
+            get { return (Style)GetValue(DataPointStyleProperty); }
+            set { SetValue(DataPointStyleProperty, value); }
+        }
 
         protected virtual void UpdateDataPoint(DataPoint dataPoint) { }
 
