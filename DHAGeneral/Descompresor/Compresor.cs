@@ -84,7 +84,8 @@ namespace DHAGeneral.Descompresor
                 IArchiveEntry entrada = comprimido.Entries.FirstOrDefault(e => !e.IsDirectory && string.Equals(Normalizar(e.Key), buscada, StringComparison.OrdinalIgnoreCase));
                 if (entrada == null)
                     throw new FileNotFoundException("No existe " + RutaInterna + " en " + Archivo.Name);
-                return Extraer(entrada, Normalizar(entrada.Key), Path.Combine(Ruta, Normalizar(entrada.Key)));
+                string interna = Normalizar(entrada.Key);
+                return Extraer(entrada, interna, Path.Combine(Ruta, interna));
             }
         }
 

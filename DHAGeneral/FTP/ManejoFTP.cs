@@ -49,7 +49,7 @@ namespace DHAGeneral.FTP
             var patron = new Regex("^" + Regex.Escape(Filtro).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
             // Listado de estilo Unix: permisos, enlaces, dueño, grupo, tamaño, mes, día, hora o año y nombre.
             var tamanos = new Dictionary<string, long>();
-            using (WebResponse respuesta = Pedido(directorio.Length > 0 ? directorio + "/" : "", WebRequestMethods.Ftp.ListDirectoryDetails).GetResponse())
+            using (WebResponse respuesta = Pedido(RutaEnDirectorio(""), WebRequestMethods.Ftp.ListDirectoryDetails).GetResponse())
             using (var lector = new StreamReader(respuesta.GetResponseStream()))
             {
                 for (string linea; (linea = lector.ReadLine()) != null;)

@@ -22,25 +22,24 @@ namespace ValidadorWSFARMALINK
                 "<" + Operacion + " xmlns=\"" + Espacio + "\">" + Credencial +
                 "<MensajeAdesfa>" + SecurityElement.Escape(MensajeAdesfa) + "</MensajeAdesfa>" +
                 "</" + Operacion + "></s:Body></s:Envelope>";
-            return Task<string>.Factory.StartNew(Llamar, new[] { Url, Operacion, sobre });
+            return Task.Run(() => Llamar(Url, Operacion, sobre));
         }
 
         /// <summary>
-        /// Hace el POST (Url, Operacion y sobre en Datos) y devuelve el resultado de la operación.
+        /// Hace el POST del sobre y devuelve el resultado de la operación.
         /// </summary>
-        private static string Llamar(object Datos)
+        private static string Llamar(string Url, string Operacion, string Sobre)
         {
-            var datos = (string[])Datos;
             using (var cliente = new HttpClient())
             {
-                var contenido = new StringContent(datos[2], Encoding.UTF8, "text/xml");
-                contenido.Headers.Add("SOAPAction", "\"" + Espacio + "/" + datos[1] + "\"");
-                HttpResponseMessage respuesta = cliente.PostAsync(datos[0], contenido).Result;
+                var contenido = new StringContent(Sobre, Encoding.UTF8, "text/xml");
+                contenido.Headers.Add("SOAPAction", "\"" + Espacio + "/" + Operacion + "\"");
+                HttpResponseMessage respuesta = cliente.PostAsync(Url, contenido).Result;
                 XDocument doc = XDocument.Parse(respuesta.Content.ReadAsStringAsync().Result);
                 XElement falla = doc.Descendants().FirstOrDefault(e => e.Name.LocalName == "faultstring");
                 if (falla != null)
                     throw new Exception(falla.Value);
-                return doc.Descendants().First(e => e.Name.LocalName == datos[1] + "Result").Value;
+                return doc.Descendants().First(e => e.Name.LocalName == Operacion + "Result").Value;
             }
         }
 
