@@ -25,7 +25,8 @@ namespace Tests
         private static XmlDocument Leer(string texto)
         {
             var doc = new XmlDocument();
-            doc.LoadXml(texto.Substring(texto.IndexOf("<MensajeADESFA")).Substring(0, texto.Substring(texto.IndexOf("<MensajeADESFA")).IndexOf("</MensajeADESFA>") + 16));
+            string desde = texto.Substring(texto.IndexOf("<MensajeADESFA"));
+            doc.LoadXml(desde.Substring(0, desde.IndexOf("</MensajeADESFA>") + 16));
             return doc;
         }
 
