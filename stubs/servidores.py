@@ -162,7 +162,7 @@ def sitio(pedido):
         guardar_subida(carpeta, campos["nombre"].decode(), campos["archivo"])
         return 200, "text/plain", b"OK"
     if api == ["DescargasWebApi", "api", "Archivos"] and pedido.metodo == "POST":
-        guardar_subida(carpeta, partes[3], next(iter(leer_formulario(pedido).values())))
+        guardar_subida(carpeta, urllib.parse.unquote(partes[3]), next(iter(leer_formulario(pedido).values())))
         return 200, "text/plain", b"OK"
     if pedido.ruta in ("/getdate.php", "/download.php"):
         nombre = pedido.consulta.get("archivo", [""])[0]

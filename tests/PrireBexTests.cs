@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using PrireBex;
@@ -98,10 +99,16 @@ namespace Tests
         }
 
         [Fact]
-        public void P5_TransferenciaDiaria_SeAplicaCuandoExisteFSUPDATEFIN()
+        public void P5_P6_TransferenciaDiaria_SeAplicaCuandoExisteFSUPDATEFINYSubeLosResultados()
         {
             Publicar(servidores, Primario, ("transfer/DI" + Hoy + ".rar", Transferencia(
                 ("MAESTROS/TABLA-US", "tabla"), ("MAESTROS/preciosd", "precios"), ("OBJETOS/PROG.FXP", "prog"), ("SISTEMA/MENSAJES.TXT", "hola"))));
+            Directory.CreateDirectory(Path.Combine(servidores.Datos, Secundario));
+            // Mono has no Windows folder, so the drive C: that Windows gives is put in Ambiente's cache.
+            typeof(Ambiente).GetField("_rutaLocalC", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Path.Combine(v.Raiz, "C:") + "/");
+            File.WriteAllText(Path.Combine(v.Raiz, "C:", "GARDAREN", "SERVIDOR.GARDAREN"), "FARMACIA SUR-0000004321");
+            string[] resultados = { Path.Combine(v.H, "MAESTROS", "ULT-ACT.GARDAREN"), Path.Combine(v.H, "TMP", "MEDICOSE.TXT") };
+            foreach (string resultado in resultados) File.WriteAllText(resultado, "resultado");
             ChequeoFTP chequeo = Chequeo();
             chequeo.HayNuevoArchivosTXTParaActualizar();
 
@@ -123,6 +130,11 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(v.H, "OBJETOS.GARDAREN")));
             Assert.False(v.Entrada("~di").Actualizar);
             Assert.Contains("UltimaActualizacion=" + DateTime.Today.ToString("dd/MM/yyyy"), File.ReadAllText(Path.Combine(v.Servicio, "PrireBex.ini")));
+            // P6: the results go up to both sites under the pharmacy's name and are deleted.
+            Assert.True(Esperar(() => !resultados.Any(File.Exists)));
+            foreach (string sitio in new[] { Primario, Secundario })
+                foreach (string nombre in new[] { "FARMACIA SUR-0000004321", "FARMACIA SUR-0000004321-ME" })
+                    Assert.True(File.Exists(Path.Combine(servidores.Datos, sitio, "subidas", nombre)), sitio + " " + nombre);
         }
 
         [Fact]
