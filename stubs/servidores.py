@@ -162,7 +162,7 @@ def sitio(pedido):
         guardar_subida(carpeta, campos["nombre"].decode(), campos["archivo"])
         return 200, "text/plain", b"OK"
     if api == ["DescargasWebApi", "api", "Archivos"] and pedido.metodo == "POST":
-        guardar_subida(carpeta, urllib.parse.unquote(partes[3]), next(iter(leer_formulario(pedido).values())))
+        guardar_subida(carpeta, partes[3], next(iter(leer_formulario(pedido).values())))
         return 200, "text/plain", b"OK"
     if pedido.ruta in ("/getdate.php", "/download.php"):
         nombre = pedido.consulta.get("archivo", [""])[0]
@@ -295,7 +295,7 @@ class Pedido:
     def __init__(self, handler, host, url, cuerpo):
         self.host, self.cuerpo = host, cuerpo
         self.metodo, self.headers = handler.command, handler.headers
-        self.ruta, self.consulta = url.path, urllib.parse.parse_qs(url.query)
+        self.ruta, self.consulta = urllib.parse.unquote(url.path), urllib.parse.parse_qs(url.query)
 
 
 class Manejador(http.server.BaseHTTPRequestHandler):
