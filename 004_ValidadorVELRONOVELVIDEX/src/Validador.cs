@@ -19,7 +19,15 @@ namespace ValidadorVELRONO_VELVIDEX
             var solicitud = new SolicitudAutorizar();
             solicitud.Credenciales = CrearCredenciales();
             solicitud.MensajeAdesfa = mensaje;
-            RespuestaAutorizar respuesta = autorizador.Autorizar(solicitud);
+            RespuestaAutorizar respuesta;
+            try
+            {
+                respuesta = autorizador.Autorizar(solicitud);
+            }
+            finally
+            {
+                Cerrar(autorizador);
+            }
 
             if (respuesta.MensajeAdesfa == null && !string.IsNullOrEmpty(respuesta.Mensaje))
             {
@@ -35,7 +43,15 @@ namespace ValidadorVELRONO_VELVIDEX
             var solicitud = new SolicitudAnular();
             solicitud.Credenciales = CrearCredenciales();
             solicitud.MensajeAdesfa = mensaje;
-            RespuestaAnular respuesta = autorizador.Anular(solicitud);
+            RespuestaAnular respuesta;
+            try
+            {
+                respuesta = autorizador.Anular(solicitud);
+            }
+            finally
+            {
+                Cerrar(autorizador);
+            }
 
             if (respuesta.MensajeAdesfa == null && !string.IsNullOrEmpty(respuesta.Mensaje))
             {
@@ -51,6 +67,17 @@ namespace ValidadorVELRONO_VELVIDEX
             var address = new EndpointAddress("https://servicios-online.example/adesfa/AutorizacionesAdesfa.svc");
             var autorizador = new AutorizacionesAdesfaClient(binding, address);
             return autorizador;
+        }
+
+        /// <summary>
+        /// Releases the client's channel after each call; a faulted channel can only be aborted.
+        /// </summary>
+        private static void Cerrar(ICommunicationObject cliente)
+        {
+            if (cliente.State == CommunicationState.Faulted)
+                cliente.Abort();
+            else
+                cliente.Close();
         }
 
         private Credenciales CrearCredenciales()
