@@ -296,9 +296,9 @@ namespace ValidadorIMED
                         }//file exist
                     }//foreach
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    Console.WriteLine(ex.Message);
                 }
 
         }
@@ -339,11 +339,12 @@ namespace ValidadorIMED
 	</EncabezadoMensaje>
 </MensajeADESFA>
 ";
-                xmlErrorRta = xmlErrorRta.Replace("{ERROR}", DondeEstoy + "|" + Ex.Message + Ex.StackTrace);
+                xmlErrorRta = xmlErrorRta.Replace("{ERROR}", System.Security.SecurityElement.Escape(DondeEstoy + "|" + Ex.Message + Ex.StackTrace));
 
             }
-            // The reply has the request's file name and overwrites any earlier reply.
-            StreamWriter fsError = new StreamWriter(String.Format(@"{0}\{1}", dirRta.FullName, ArchivoXML), false);
+            // The reply has the request's file name and overwrites any earlier reply, in the
+            // encoding that the ADESFA reply declares.
+            StreamWriter fsError = new StreamWriter(String.Format(@"{0}\{1}", dirRta.FullName, ArchivoXML), false, System.Text.Encoding.GetEncoding("iso-8859-1"));
             fsError.WriteLine(xmlErrorRta);
             fsError.Close();
             
