@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using System.Xml;
 using ValidadorBRAVOTIX;
 using Xunit;
@@ -32,6 +33,16 @@ namespace Tests
             Assert.Equal("0", rtaDoc.SelectSingleNode("//Rta/CodRtaGeneral").InnerText);
             Assert.Equal("7790001000015", rtaDoc.SelectSingleNode("//DetalleReceta/Item/CodBarras").InnerText);
             Assert.Empty(ida.GetFiles());
+
+            // A request in the encoding it declares, Latin-1, is sent and backed up with its accents.
+            Encoding latin1 = Encoding.GetEncoding("iso-8859-1");
+            File.WriteAllBytes(Path.Combine(ida.FullName, "l.xml"), latin1.GetBytes(Servidores.Adesfa("290020", "4301")
+                .Replace("utf-8", "iso-8859-1").Replace("<NroDoc>", "<Nombre>Peña</Nombre><NroDoc>")));
+            new Transaccion().EnviarValidacion(ida, rta, bkp);
+            var respaldo = new XmlDocument();
+            respaldo.Load(Path.Combine(bkp.FullName, "l.xml"));
+            Assert.Equal("Peña", respaldo.SelectSingleNode("//Beneficiario/Nombre").InnerText);
+            Assert.True(File.Exists(Path.Combine(rta.FullName, "l.xml")));
         }
 
         [Fact]
@@ -77,6 +88,12 @@ namespace Tests
             XmlDocument ilegible = Enviar("roto.xml", "<MensajeADESFA><EncabezadoMensaje>");
             Assert.Equal("99", ilegible.SelectSingleNode("//CodRtaGeneral").InnerText);
             Assert.StartsWith("2|", ilegible.SelectSingleNode("//Descripcion").InnerText);
+            // The reply is written in the encoding it declares, with the message's markup escaped.
+            File.WriteAllText(Path.Combine(ida.FullName, "tilde.xml"), "<MensajeADESFA><Año>1</Mes></MensajeADESFA>");
+            new Transaccion().EnviarValidacion(ida, rta, bkp);
+            var tilde = new XmlDocument();
+            tilde.Load(Path.Combine(rta.FullName, "tilde.xml"));
+            Assert.Contains("'Año'", tilde.SelectSingleNode("//Descripcion").InnerText);
 
             Servidores.Configurar("clavePrestador", "");
             try

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Xml;
 using System.Configuration;
 
@@ -44,7 +45,7 @@ namespace ValidadorBRAVOTIX
                         try
                         {
                             DondeEstoy = "2"; // leo el XML
-                            StreamReader sr = new StreamReader(ruta);
+                            StreamReader sr = new StreamReader(ruta, Codificacion(ruta));
                             string mensajeOriginal = sr.ReadToEnd(); sr.Close();
                             XmlDocument doc = new XmlDocument();
                             // External DTDs and entities are not resolved while loading.
@@ -145,22 +146,22 @@ namespace ValidadorBRAVOTIX
                             DondeEstoy = "4";            //hago el backup y elimino el archivo original en la raiz de ida
                             // From here on mensajeOriginal holds the normalized message, not the
                             // raw one.
-                            sr = new StreamReader(ruta);
+                            sr = new StreamReader(ruta, Codificacion(ruta));
                             mensajeOriginal = sr.ReadToEnd(); sr.Close();
                             if (!String.IsNullOrWhiteSpace(mensajeOriginal))
                             {
                                 DondeEstoy = "4.1";
                                 // Replaces the raw backup copy with the normalized message.
-                                StreamWriter sw = new StreamWriter(String.Format("{0}\\{1}", dirBackup.FullName, nombre));
+                                StreamWriter sw = new StreamWriter(String.Format("{0}\\{1}", dirBackup.FullName, nombre), false, Codificacion(ruta));
                                 sw.WriteLine(mensajeOriginal.ToString());
                                 sw.Close();
                                 DondeEstoy = "4.2";
                             }
                             DondeEstoy = "5";
                             // Deleted before validation so the next pass does not pick the file up
-                            // again. If deletion fails, the file stays and is processed on the
-                            // next pass.
-                            try { File.Delete(ruta); } catch (Exception) { }
+                            // again. If deletion fails, nothing is sent: the error reply is written
+                            // and the file is processed on the next pass.
+                            File.Delete(ruta);
 
                             //EJECUTO LA VALIDACION
                             string clavePrestador = ConfigurationManager.AppSettings["clavePrestador"];
@@ -195,7 +196,7 @@ namespace ValidadorBRAVOTIX
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { Console.WriteLine(ex.Message); }
         }
 
         /// <summary>
@@ -211,12 +212,26 @@ namespace ValidadorBRAVOTIX
                 "\t\t</Rta>\r\n" +
                 "\t</EncabezadoMensaje>\r\n" +
                 "</MensajeADESFA>\r\n";
-            res = res.Replace("{ERROR}", DondeEstoy + "|" + Ex.Message);
-            // Passing false overwrites any reply already written under the same name.
-            StreamWriter sw = new StreamWriter(String.Format("{0}\\{1}", dirRta.FullName, ArchivoXML), false);
+            res = res.Replace("{ERROR}", System.Security.SecurityElement.Escape(DondeEstoy + "|" + Ex.Message));
+            // Passing false overwrites any reply already written under the same name; the text is
+            // written in the encoding that the reply declares.
+            StreamWriter sw = new StreamWriter(String.Format("{0}\\{1}", dirRta.FullName, ArchivoXML), false, Encoding.GetEncoding("iso-8859-1"));
             sw.WriteLine(res.ToString());
             sw.Close();
         }
 
+        /// <summary>
+        /// The encoding that the XML file declares (UTF-8 when it declares none), so that its text is
+        /// read and written back as the file holds it.
+        /// </summary>
+        private static Encoding Codificacion(string ruta)
+        {
+            using (var lector = new XmlTextReader(ruta))
+            {
+                lector.XmlResolver = null;
+                lector.MoveToContent();
+                return lector.Encoding is UTF8Encoding ? new UTF8Encoding(false) : lector.Encoding;
+            }
+        }
     }
 }

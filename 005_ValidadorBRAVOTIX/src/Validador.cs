@@ -54,8 +54,12 @@ namespace ValidadorBRAVOTIX
             Tiempo.Stop();
             Transaccion transaccion = new Transaccion();
             transaccion.EnviarValidacion(dirIda, dirRta, dirBackup);
-            // After PararValidacion the current pass finishes, but no new one starts.
-            if (EnEjecucion) { Tiempo.Start(); }
+            // After PararValidacion the current pass finishes, but no new one starts; the check
+            // and the start share PararValidacion's lock, so a stop cannot fall between them.
+            lock (LockObjeto)
+            {
+                if (EnEjecucion) { Tiempo.Start(); }
+            }
         }
 
         private void verificarDirectorios()
