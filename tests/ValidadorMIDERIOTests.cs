@@ -55,6 +55,10 @@ namespace Tests
             Assert.Equal("123", respuesta.SelectSingleNode("//Prestador/Codigo").InnerText);
             Assert.Null(respuesta.SelectSingleNode("//Terminal"));
             Assert.Equal("0", respuesta.SelectSingleNode("//Rta/CodRtaGeneral").InnerText);
+
+            // The message goes out in UTF-8, as its envelope declares: accented text comes back whole.
+            XmlDocument conTerminal = Leer(Enviar("t.xml", Servidores.Adesfa("290020", "500807").Replace("<Numero>1</Numero></Terminal>", "<Numero>Caja Peña</Numero></Terminal>")));
+            Assert.Equal("Caja Peña", conTerminal.SelectSingleNode("//Terminal/Numero").InnerText);
         }
 
         [Fact]
@@ -94,6 +98,14 @@ namespace Tests
             Assert.Contains("<CodRtaGeneral>99</CodRtaGeneral>", sinFinanciador);
             Assert.Contains("<Descripcion>2|", sinFinanciador);
             Assert.Contains("<CodRtaGeneral>99</CodRtaGeneral>", sinCodigo);
+
+            // An insurer whose address is empty gets the error reply, and the other files are still sent.
+            Servidores.Configurar("CODIGOOSPE", "3000");
+            Servidores.Configurar("RUTAOSPE", "");
+            File.WriteAllText(Path.Combine(ida.FullName, "e.xml"), Servidores.Adesfa("290020", "OSPE"));
+            Assert.Contains("<Rta>", Enviar("o.xml", Servidores.Adesfa("290020", "OSPICAL")));
+            Assert.Equal("5|El Financiador 'OSPE' no es valido para la autorizacion actual.",
+                Leer(File.ReadAllText(Path.Combine(rta.FullName, "e.xml"))).SelectSingleNode("//Descripcion").InnerText);
             Assert.Empty(ida.GetFiles());
         }
     }

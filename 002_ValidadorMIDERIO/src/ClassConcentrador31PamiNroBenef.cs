@@ -471,14 +471,15 @@ namespace ValidadorMIDERIO
             webRequest.Method = "POST";
 
             //byte de los datos que mandaremos por el Request, en este caso el XmlValidacion codificado a bytes
-            byte[] bytes = Encoding.ASCII.GetBytes(parameters);
+            // in UTF-8, the encoding that the envelope declares.
+            byte[] bytes = Encoding.UTF8.GetBytes(parameters);
 
             Stream requestStream = null;
 
             try
             {
-                // ContentLength must be set before GetRequestStream. It equals the byte count,
-                // which under ASCII is also the character count.
+                // ContentLength must be set before GetRequestStream. It is the byte count, not the
+                // character count.
                 webRequest.ContentLength = bytes.Length;                         //propiedad ContentLength del Request obtiene el largo de los datos que se envían en la petición.
 
                 requestStream = webRequest.GetRequestStream();                   //propiedad GetRequestStream obtiene el stream donde se colocaran los datos a mandar
@@ -502,6 +503,8 @@ namespace ValidadorMIDERIO
             //Guardamos la respuesta
             StreamReader sr = new StreamReader(webResponse.GetResponseStream());
             string returnVal = sr.ReadToEnd().Trim();
+            sr.Close();
+            webResponse.Close();
             Console.WriteLine("Server Respondiendo...");
             return returnVal;
 

@@ -382,14 +382,15 @@ namespace ValidadorMIDERIO
 
                                 String strLocaction = ObtenerValidador(Financiador, strRutaName);
 
-                                if (strLocaction.Length == 0)
+                                // A missing or empty address has already been reported; the next file follows.
+                                if (String.IsNullOrEmpty(strLocaction))
                                 {
-                                    return;
+                                    continue;
                                 }
 
                                 DondeEstoy = "6";
                                 ServicePointManager.Expect100Continue = false;
-                                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls;
+                                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
 
 
@@ -424,7 +425,8 @@ namespace ValidadorMIDERIO
                                 n_rta = result.IndexOf("<TipoMsj>");
                                 result = result.Insert(n_rta, t_rta + "\r\n");
                             }
-                            if (!String.IsNullOrWhiteSpace(archivo_xml))
+                            // The PAMI branch has already backed up the document it sends.
+                            if (!String.IsNullOrWhiteSpace(archivo_xml) && Financiador != "500807" && Financiador != "10445")
                             {
                                 DondeEstoy = "8.1";
                                 StreamWriter sw2 = new StreamWriter(string.Format("{0}\\{1}", dirBackup.FullName, strRutaName));
@@ -452,6 +454,7 @@ namespace ValidadorMIDERIO
             }
             catch (Exception ex)
             {
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -462,6 +465,7 @@ namespace ValidadorMIDERIO
             try
             {
                 result = ConfigurationManager.AppSettings["RUTA" + Financiador];
+                if (String.IsNullOrEmpty(result)) throw new ConfigurationErrorsException("RUTA" + Financiador);
             }
             catch (Exception Ex)
             {
@@ -498,8 +502,8 @@ namespace ValidadorMIDERIO
          + "\t\t</Rta>\r\n"
          + "\t</EncabezadoMensaje>\r\n"
          + "</MensajeADESFA>\r\n";
-            fileBody = fileBody.Replace("{ERROR}", DondeEstoy + "|" + Ex.Message);
-            StreamWriter sw = new StreamWriter(string.Format("{0}\\{1}", dirRta.FullName, ArchivoXML), false);
+            fileBody = fileBody.Replace("{ERROR}", System.Security.SecurityElement.Escape(DondeEstoy + "|" + Ex.Message));
+            StreamWriter sw = new StreamWriter(string.Format("{0}\\{1}", dirRta.FullName, ArchivoXML), false, Encoding.GetEncoding("iso-8859-1"));
             sw.WriteLine(fileBody);
             sw.Close();
         }

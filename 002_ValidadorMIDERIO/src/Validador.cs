@@ -53,8 +53,12 @@ namespace ValidadorMIDERIO
             Tiempo.Stop();
             Transaccion r = new Transaccion();
             r.EnviarValidacion(dirIda, dirRta, dirBackup);
-            if (EnEjecucion)
-                Tiempo.Start();
+            // Under PararValidacion's lock, so a stop cannot fall between the check and the start.
+            lock (LockObjeto)
+            {
+                if (EnEjecucion)
+                    Tiempo.Start();
+            }
         }
 
         private void verificarDirectorios()
