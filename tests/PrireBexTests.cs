@@ -142,9 +142,17 @@ namespace Tests
         {
             Publicar(servidores, Primario, ("transfer/DU" + Hoy + ".rar", Transferencia(("MAESTROS/preciosd", "precios"), ("OBJETOS/PROG.FXP", "prog"))));
             File.WriteAllText(Path.Combine(v.H, "SISTEMA", "FILE1.BAT"), "");
+
+            // While the service's round waits for FSUPDATE.FIN, a cancel ends it and leaves the transfer pending.
+            ChequeadorTransferencia chequeador = ServiceLocator.Chequeador;
+            Task ciclo = Task.Run(() => chequeador.ComenzarChequeo());
+            Assert.True(Esperar(() => File.Exists(Path.Combine(v.H, "TMP", "COMPRJHA.RAR"))));
+            Task.Run(() => chequeador.CancelarChequeo());
+            Assert.True(ciclo.Wait(10000));
+            Assert.True(v.Entrada("~du").Actualizar);
+
             ChequeoFTP chequeo = Chequeo();
             chequeo.HayNuevoArchivosTXTParaActualizar();
-
             Assert.True(TerminarConFIN(Task.Run(() => chequeo.ProcesarArchivosFTP())));
 
             Assert.Equal("prog", File.ReadAllText(Path.Combine(v.H, "OBJETOS", "PROG.FXP")));
@@ -230,6 +238,46 @@ namespace Tests
             chequeador.CancelarChequeo();
             Assert.True(ciclo.Wait(10000));
             Assert.False(chequeador.ServicioActivo);
+        }
+
+        [Fact]
+        public void P1_Chequeador_CancelarEnUnaEsperaTerminaSinChequearNiReiniciar()
+        {
+            ChequeadorTransferencia chequeador = ServiceLocator.Chequeador;
+            string log = Path.Combine(v.Servicio, "FSUPDATE.log");
+            DateTime dia = DateTime.Today.AddDays(1);
+            while (dia.DayOfWeek == DayOfWeek.Sunday || dia.DayOfWeek == DayOfWeek.Saturday) dia = dia.AddDays(1);
+            v.EscribirIni("01/12/2026", 600, "08:00");
+            try
+            {
+                // Before the start hour, with FSUPDATE.JHA held by another program.
+                Ambiente.FechaActual = dia.AddHours(6);
+                Task ciclo;
+                using (new FileStream(Path.Combine(v.H, "FSUPDATE.JHA"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
+                {
+                    ciclo = Task.Run(() => chequeador.ComenzarChequeo());
+                    Thread.Sleep(1500);
+                    chequeador.CancelarChequeo();
+                    Assert.True(ciclo.Wait(10000));
+                }
+
+                // In the night's sleep until the next start hour.
+                Ambiente.FechaActual = dia.AddHours(10);
+                ciclo = Task.Run(() => chequeador.ComenzarChequeo());
+                Assert.True(Esperar(() => chequeador.ServicioActivo));
+                Ambiente.FechaActual = dia.AddHours(23).AddMinutes(59).AddSeconds(30);
+                Assert.True(Esperar(() => File.ReadAllText(log).Contains("Durmiendo por: 00.07:57:30")));
+                chequeador.CancelarChequeo();
+                Assert.True(ciclo.Wait(10000));
+                Assert.DoesNotContain("Reiniciando", File.ReadAllText(log));
+            }
+            finally
+            {
+                v.EscribirIni("01/12/2026");
+                Ambiente.FechaActual = DateTime.MinValue;
+                // Back on today, the service's settings are read again from the file just written.
+                _ = Ambiente.Parametros.HoraComienzaActualizacion;
+            }
         }
 
         [Fact]

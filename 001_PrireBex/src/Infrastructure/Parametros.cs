@@ -44,9 +44,11 @@ namespace PrireBex.Infrastructure
             set {
                 // An invalid date is dropped without an error, and the previous value stays in
                 // place.
-                if (this.FormatoFechaCorrecto(value, out _fechaUltimaActualizacion))
+                DateTime fecha;
+                if (this.FormatoFechaCorrecto(value, out fecha))
                 {
                     this._ultimaActualizacion = value;
+                    this._fechaUltimaActualizacion = fecha;
                 }
             }
         }
@@ -123,9 +125,7 @@ namespace PrireBex.Infrastructure
 
             try
             {
-                // OpenOrCreate does not truncate, so a shorter text leaves the end of the old file
-                // behind it.
-                POut = new FileStream(this.rutaConf, FileMode.OpenOrCreate, FileAccess.Write);
+                POut = new FileStream(this.rutaConf, FileMode.Create, FileAccess.Write);
                 Writer = new StreamWriter(POut, System.Text.Encoding.GetEncoding(437));
 
                 Writer.WriteLine("MilisegundosEntreChequeos=" + this.MilisegundosEntreChequeos);
@@ -142,6 +142,7 @@ namespace PrireBex.Infrastructure
             }
             catch (Exception ex)
             {
+                ServiceLocator.ServicioLoggeo.LoggearError("No se pudieron grabar los parametros en " + this.rutaConf, ex);
             }
             finally
             {
@@ -212,6 +213,9 @@ namespace PrireBex.Infrastructure
             }
             catch (Exception)
             {
+                // The file is closed first, so that the defaults can be written over it.
+                if (POut != null)
+                    POut.Dispose();
                 this.InicializarParametros();
                 this.GrabarParametros();
             }

@@ -41,7 +41,7 @@ namespace PrireBex.Infrastructure
             if (File.Exists(rutaEjecutable))
             {
                 string stringRuta = "\"" + rutaServidor + "\" \"" + rutaLocal + "\" \"" + nombreArchivo + "\"";
-                Process.Start(rutaEjecutable, stringRuta);
+                Process.Start(rutaEjecutable, stringRuta)?.Dispose();
             }
         }
 
@@ -54,7 +54,7 @@ namespace PrireBex.Infrastructure
                 string stringRuta = "-iniciar \"" + rutaLocal + "\" \"" + nombreArchivo + "\"";
                 try
                 {
-                    Process.Start(rutaEjecutable, stringRuta);
+                    Process.Start(rutaEjecutable, stringRuta)?.Dispose();
                 }
                 catch (Exception Ex)
                 {

@@ -32,6 +32,8 @@ namespace PrireBex.Models
                 catch (Exception Ex)
                 {
                     if (exc == null) exc = Ex;
+                    // A short pause lets a passing hold by another process end.
+                    System.Threading.Thread.Sleep(100);
                     continue;
                 }
                 break;

@@ -96,6 +96,10 @@ namespace PrireBex.Services
             // that holds the monitor between its waits.
             CerrarArchivoCentinelaServicioActivo();
 
+            // A round holds the lock while it waits for FSUPDATE.FIN; this flag, set before the
+            // lock, is what ends that wait.
+            _ChequeoFTP.CanceloProceso = true;
+
             // Cancel and Pulse run under the same lock the worker waits on; the Pulse wakes a
             // worker sleeping in Wait right away instead of letting the timeout run out.
             lock (this._SiestaLock)
@@ -148,13 +152,16 @@ namespace PrireBex.Services
                 
 
                 // With true, this waits only when the current time is before the start hour;
-                // otherwise it returns 0 and the first check runs at once.
+                // otherwise it returns 0 and the first check runs at once. A cancel that came in
+                // the loop above skips the wait, and one that comes during it ends the loop below
+                // before any check.
                 int segundosASiestar = MiliseguedosAntesDeChequear(true);
-                _Monitor.Wait(_SiestaLock, segundosASiestar);
+                if (!this._TokenCancel.IsCancellationRequested)
+                    _Monitor.Wait(_SiestaLock, segundosASiestar);
                 ServiceLocator.ServicioLoggeo.LoggearInformacion("Entró al Chequeador de Archivos...");
 
 
-                do
+                while (!this._TokenCancel.IsCancellationRequested)
                 {
                     // A new version cancels the loop through CancelarChequeo, which re-enters
                     // _SiestaLock on the same thread; Monitor locks allow that.
@@ -180,14 +187,15 @@ namespace PrireBex.Services
                     _Monitor.Wait(_SiestaLock, segundosASiestar);
 
                     // A sleep over 4 hours (14,400,000 ms) can only come from waiting for the next
-                    // day's start hour, so after that the process restarts instead of carrying on.
-                    if (segundosASiestar > (1000 * 60 * 60 * 4))
+                    // day's start hour, so after that the process restarts instead of carrying on;
+                    // a cancel that woke it early stops it instead.
+                    if (segundosASiestar > (1000 * 60 * 60 * 4) && !this._TokenCancel.IsCancellationRequested)
                     {
                         ServiceLocator.ServicioLoggeo.LoggearInformacion("Se desperto de una larga siesta, reiniciando actualizador...");
                         this.ReiniciarAplicacion();
                         break;
                     }
-                } while (!this._TokenCancel.IsCancellationRequested);
+                }
 
                 ServiceLocator.ServicioLoggeo.LoggearInformacion("Salió del Chequeador de Archivos...");
             }

@@ -66,6 +66,8 @@ namespace PrireBex.Services
                     catch (Exception ex)
                     {
                         ServiceLocator.ServicioLoggeo.LoggearError("Error al obtener los archivos abiertos localmente.", ex);
+                        // Nothing is known of the local files: the FILEn.BAT markers decide below.
+                        throw;
                     }
                 }
 

@@ -575,6 +575,9 @@ namespace PrireBex.Services
                 // Espera a que el VELRALIX finalice la transferencia...
                 while (!File.Exists(rutaArchivoCerrarVelralix))
                 {
+                    if (CanceloProceso)
+                        return;
+
                     if (!CanceloProceso && _TareaSubirResultado == null)
                         _TareaSubirResultado = _CreadorTarea.CrearNuevaTarea(pSubirResultadoActualizacion);
 
@@ -638,7 +641,7 @@ namespace PrireBex.Services
                     httpClient.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue();
                     httpClient.DefaultRequestHeaders.CacheControl.NoCache = true;
 
-                    string URL = "http://www.primary-server.example/download.php?archivo=" + directorio + archivo.Nombre + "&tiempo=t" + Environment.TickCount.ToString();
+                    string URL = "https://www.primary-server.example/download.php?archivo=" + directorio + archivo.Nombre + "&tiempo=t" + Environment.TickCount.ToString();
                     HttpResponseMessage response = httpClient.GetAsync(URL).Result;
 
                     if (response.IsSuccessStatusCode)
@@ -693,7 +696,7 @@ namespace PrireBex.Services
                     httpClient.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue();
                     httpClient.DefaultRequestHeaders.CacheControl.NoCache = true;
 
-                    string URL = "http://www.secondary-server.example/DescargasWebApi/api/Archivos/" + directorio + archivo.Nombre + "/t" + Environment.TickCount.ToString();
+                    string URL = "https://www.secondary-server.example/DescargasWebApi/api/Archivos/" + directorio + archivo.Nombre + "/t" + Environment.TickCount.ToString();
                     HttpResponseMessage response = httpClient.GetAsync(URL).Result;
 
                     if (response.IsSuccessStatusCode)
@@ -1058,7 +1061,9 @@ namespace PrireBex.Services
             string ESTXMEDI = Path.Combine(RutaTMP, "ESTXMEDI.TXT");
             string ZIP = Path.Combine(RutaTMP, "C-U.zip");
 
-            if (File.Exists(CloseUP) || File.Exists(AUDIT_OS) || File.Exists(P) || File.Exists(ESTXMEDI))
+            // P is a pattern: File.Exists never matches it, so its files are listed.
+            string[] archivosP = Directory.GetFiles(RutaTMP, Path.GetFileName(P));
+            if (File.Exists(CloseUP) || File.Exists(AUDIT_OS) || archivosP.Length > 0 || File.Exists(ESTXMEDI))
             {
                 try
                 {
@@ -1077,8 +1082,8 @@ namespace PrireBex.Services
                         ManejoArchivos.EliminarArchivo(CloseUP);
                     if (File.Exists(AUDIT_OS))
                         ManejoArchivos.EliminarArchivo(AUDIT_OS);
-                    if (File.Exists(P))
-                        ManejoArchivos.EliminarArchivo(P);
+                    foreach (string archivoP in archivosP)
+                        ManejoArchivos.EliminarArchivo(archivoP);
                     if (File.Exists(ESTXMEDI))
                         ManejoArchivos.EliminarArchivo(ESTXMEDI);
                     if (File.Exists(ZIP))
@@ -1138,6 +1143,8 @@ namespace PrireBex.Services
             bool subioOK = true;
             for (int sh = 2; sh > 0; sh--)
             {
+                // Each round starts over: it succeeds when either site takes the file.
+                subioOK = true;
                 ServiceLocator.ServicioLoggeo.LoggearInformacion("Subiendo: " + Archivo);
                 if (!SubirArchivoMedianteWebServicePlus(Directorio, Archivo, ArchivoFTP))
                 {
@@ -1185,7 +1192,10 @@ namespace PrireBex.Services
                                 ServiceLocator.ServicioLoggeo.LoggearError("Error al subir a primary-server.example.", e.Excepcion);
                             }
                             else
+                            {
+                                subioOK = true;
                                 ServiceLocator.ServicioLoggeo.LoggearInformacion("Archivo " + Archivo + ", subido por FTP a primary-server.example");
+                            }
                         };
 
                         Task ti = ftp.SubirArchivo(Archivo, ArchivoFTP);
@@ -1221,9 +1231,9 @@ namespace PrireBex.Services
                 string archivoDestino = Directorio + "/" + fileInfo.Name;
 
                 using (var httpClient = new HttpClient())
+                using (var content = new MultipartFormDataContent())
                 {
 
-                    var content = new MultipartFormDataContent();
                     var fileContent = new StreamContent(fileInfo.OpenRead());
 
                     fileContent.Headers.ContentDisposition =
@@ -1259,8 +1269,8 @@ namespace PrireBex.Services
                 string archivoDestino = Directorio + "/" + fileInfo.Name;
 
                 using (var httpClient = new HttpClient())
+                using (var content = new MultipartFormDataContent())
                 {
-                    var content = new MultipartFormDataContent();
                     var fileContent = new StreamContent(fileInfo.OpenRead());
                     
 

@@ -80,8 +80,8 @@ namespace PrireBex.Services
                     Servicio.Refresh();
 
                     // Blocks with no time limit until the service reports Running, checking every
-                    // 250 ms.
-                    while (Servicio.Status != ServiceControllerStatus.Running)
+                    // 250 ms, or Stopped when its start failed.
+                    while (Servicio.Status != ServiceControllerStatus.Running && Servicio.Status != ServiceControllerStatus.Stopped)
                     {
                         Servicio.Refresh();
                         Thread.Sleep(250);
@@ -111,14 +111,15 @@ namespace PrireBex.Services
                 // literal.
                 string NombreEscapado = Nombre.Replace("\\", "\\\\").Replace("'", "\\'");
                 string Consulta = "SELECT * FROM Win32_Service WHERE Name='" + NombreEscapado + "'";
-                ManagementObjectSearcher ObjetoControlador = new ManagementObjectSearcher(Consulta);
-                ManagementObjectCollection ObjetosServicios = ObjetoControlador.Get();
-
-                foreach (ManagementObject ObjetoServicio in ObjetosServicios)
+                using (ManagementObjectSearcher ObjetoControlador = new ManagementObjectSearcher(Consulta))
+                using (ManagementObjectCollection ObjetosServicios = ObjetoControlador.Get())
                 {
-                    if (ObjetoServicio["StartMode"].ToString() == "Disabled")
+                    foreach (ManagementObject ObjetoServicio in ObjetosServicios)
                     {
-                        Estado = false;
+                        if (ObjetoServicio["StartMode"].ToString() == "Disabled")
+                        {
+                            Estado = false;
+                        }
                     }
                 }
             }

@@ -25,7 +25,7 @@ namespace PrireBex.Descargas.Drogdsud
 
                     TraerPaginaWeb("http://drogueria.delsud.com.ar/");
                     TraerPaginaWeb("http://drogueria.delsud.com.ar/Home/Index");
-                    TraerPaginaWeb("http://drogueria.delsud.com.ar/Account/Login", "Customer=" + Clave.Usuario + "&Password=" + Clave.Clave + "&User=" + Clave.Funcion + "&ResolutionWidth=1440&ResolutionHeight=900&X-Requested-With=XMLHttpRequest");
+                    TraerPaginaWeb("http://drogueria.delsud.com.ar/Account/Login", "Customer=" + Uri.EscapeDataString(Clave.Usuario) + "&Password=" + Uri.EscapeDataString(Clave.Clave) + "&User=" + Uri.EscapeDataString(Clave.Funcion) + "&ResolutionWidth=1440&ResolutionHeight=900&X-Requested-With=XMLHttpRequest");
                     TraerPaginaWeb("http://drogueria.delsud.com.ar/ShoppingCart?login=1");
 
                     string Ruta = "http://drogueria.delsud.com.ar/Catalog/DownloadFile/29";
@@ -35,7 +35,7 @@ namespace PrireBex.Descargas.Drogdsud
                     DescargarDirecto(item);
                     GenerarOFERTASD(archivoOferta, "SUD");
                 }
-                catch (Exception) { }
+                catch (Exception ex) { ServiceLocator.ServicioLoggeo.LoggearError("No se pudieron descargar las ofertas de Del Sud.", ex); }
                 finally { this.XRequestedWith = ""; }
             }
         }
