@@ -31,7 +31,7 @@ namespace vFrmFact.Behavior
             // formatting.
             if ((int)valor == valor)
             {
-                textBlock.Content = valor.ToString("#");
+                textBlock.Content = valor.ToString("0");
             }
             else
             {

@@ -31,7 +31,8 @@ namespace vFrmFact.Controls
                 .Where(series => series.ActualIndependentAxis == this.ActualIndependentAxis);
             int numSeries = siblingSeries.Count();
             double width = widthPerSeries / numSeries;
-            int seriesIndex = 0;
+            // Each series takes its own slot, in the order the chart holds them.
+            int seriesIndex = siblingSeries.ToList().IndexOf(this);
             // Left edge and width are rounded to whole units: a range of 100 shared by 3 series
             // gives a width of 33.
             double offset = (seriesIndex * Math.Round(width));

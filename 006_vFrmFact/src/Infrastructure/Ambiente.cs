@@ -229,7 +229,10 @@ namespace vFrmFact.Infrastructure
             }
             catch (Exception)
             {
-                // Any unreadable value resets every setting to its default and rewrites the file.
+                // Any unreadable value resets every setting to its default and rewrites the file,
+                // once the file is closed here.
+                if (oFS != null)
+                    oFS.Dispose();
                 InicializarParametros();
             }
             finally
@@ -254,7 +257,7 @@ namespace vFrmFact.Infrastructure
             try
             {
                 // Failure to write is ignored, so the defaults stay in effect in memory.
-                oFS = new FileStream(rutaConf, FileMode.OpenOrCreate, FileAccess.Write);
+                oFS = new FileStream(rutaConf, FileMode.Create, FileAccess.Write);
                 oSR = new StreamWriter(oFS, Encoding.GetEncoding(437));
                 oSR.WriteLine("MilisegundosEntreChequeos=" + MilisegundosEntreChequeos);
                 oSR.WriteLine("IntentosAntesActualizar=" + IntentosAntesActualizar);

@@ -267,6 +267,9 @@ namespace vFrmFact.Infrastructure
             foreach (var item in Control.Items)
             {
                 DependencyObject Objeto = Control.ItemContainerGenerator.ContainerFromItem(item);
+                // An item whose container is not generated yet (a collapsed node) has nothing to walk.
+                if (Objeto == null)
+                    continue;
                 // The container's first visual child goes back through the object overload, which
                 // picks the branch by its runtime type.
                 var cntPrst = VisualTreeHelper.GetChild(Objeto, 0);

@@ -167,8 +167,9 @@ namespace vFrmFact.Services
                     {
                         Process.Start(RutaImed);
                     }
-                    catch (Exception)
+                    catch (Exception Ex)
                     {
+                        ServiceLoggeo.getInstancia().LoggearError("Error al volver a iniciar " + RutaImed, Ex);
                     }
                 }
             }
@@ -571,6 +572,7 @@ namespace vFrmFact.Services
                     }
 
                     ArchCHICHE.LeerDeTodosModos = true;
+                    Grabo = true;
                     this.Grabo = "Grabo el registro! - " + DateTime.Now.ToString("HH:mm:ss");
                 }
                 catch (Exception Ex)

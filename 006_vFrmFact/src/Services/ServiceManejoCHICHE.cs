@@ -532,6 +532,9 @@ namespace vFrmFact.Services
                 // Tamano 30, Der = 10 * 45 = 450.
                 Der = UnIaz * (80 - ArchChiche.PosicionRenglon.Posicion - ArchChiche.PosicionRenglon.Tamano);
                 Aba = UnId * (25 - ArchChiche.PosicionRenglon.Linea) - 1;
+                // The field's size and the window's width move the right edge alone.
+                if (Der != DatosPantalla.Posicion.MargenRenglon.Right || Aba != DatosPantalla.Posicion.MargenRenglon.Bottom)
+                { HuboCambio = true; }
 
                 if (HuboCambio)
                 { DatosPantalla.Posicion.MargenRenglon = new Thickness(Izq, Arr, Der, Aba); }

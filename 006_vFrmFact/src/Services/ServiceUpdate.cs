@@ -65,7 +65,7 @@ namespace vFrmFact.Services
 
             if (File.Exists(rutaAct))
             {
-                Process.Start(rutaAct, rutaServidor + " " + rutaLocal + " " + nombreArchivo);
+                Process.Start(rutaAct, "\"" + rutaServidor + "\" \"" + rutaLocal + "\" \"" + nombreArchivo + "\"");
             }
         }
 
