@@ -471,7 +471,7 @@ namespace ValidadorMIDERIO
             webRequest.Method = "POST";
 
             //byte de los datos que mandaremos por el Request, en este caso el XmlValidacion codificado a bytes
-            // in UTF-8, the encoding that the envelope declares.
+            // (UTF-8, the encoding that the envelope declares)
             byte[] bytes = Encoding.UTF8.GetBytes(parameters);
 
             Stream requestStream = null;
