@@ -146,13 +146,14 @@ namespace ValidadorBRAVOTIX
                             DondeEstoy = "4";            //hago el backup y elimino el archivo original en la raiz de ida
                             // From here on mensajeOriginal holds the normalized message, not the
                             // raw one.
-                            sr = new StreamReader(ruta, Codificacion(ruta));
+                            Encoding codificacion = Codificacion(ruta);
+                            sr = new StreamReader(ruta, codificacion);
                             mensajeOriginal = sr.ReadToEnd(); sr.Close();
                             if (!String.IsNullOrWhiteSpace(mensajeOriginal))
                             {
                                 DondeEstoy = "4.1";
                                 // Replaces the raw backup copy with the normalized message.
-                                StreamWriter sw = new StreamWriter(String.Format("{0}\\{1}", dirBackup.FullName, nombre), false, Codificacion(ruta));
+                                StreamWriter sw = new StreamWriter(String.Format("{0}\\{1}", dirBackup.FullName, nombre), false, codificacion);
                                 sw.WriteLine(mensajeOriginal.ToString());
                                 sw.Close();
                                 DondeEstoy = "4.2";
