@@ -6,7 +6,7 @@ namespace PrireBex.Infrastructure
 {
     public class HardwareInfo
     {
-        Microsoft.VisualBasic.Devices.ComputerInfo pcInfo = new Microsoft.VisualBasic.Devices.ComputerInfo();
+        ComputerInfo pcInfo = new ComputerInfo();
 
         #region Métodos públicos
         public HardwareInfo()

@@ -40,12 +40,12 @@ namespace PrireBex.Infrastructure
 
                     // Let's parse.
                     StringBuilder path = new StringBuilder();
-                    for (int i = 0; ((long)i) < returnSize; i++)
+                    for (int i = 0; i < returnSize; i++)
                     {
                         if (buffer[i] != '\0')
                         {
                             // The leading '\' and the '?' of the "\??\" prefix are skipped.
-                            if (buffer[i] != '\\' || ((uint)path.Length) != 0)
+                            if (buffer[i] != '\\' || path.Length != 0)
                             {
                                 if (buffer[i] == '?') { }
                                 else path.Append(buffer[i]);
@@ -63,8 +63,7 @@ namespace PrireBex.Infrastructure
                     return devs.ToArray();
                 }
 
-                // 122 == ERROR_INSUFFICIENT_BUFFER
-                if (lastError != 122)
+                if (lastError != NativeMethods.ERROR_INSUFFICIENT_BUFFER)
                     break;
 
                 bufferSize *= 2;

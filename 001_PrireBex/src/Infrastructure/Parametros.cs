@@ -79,7 +79,7 @@ namespace PrireBex.Infrastructure
                 }
 
                 // When the start falls on a Sunday, the whole window moves to Monday.
-                if (((int)_horaComienzaActualizacion.DayOfWeek) == 0)
+                if (_horaComienzaActualizacion.DayOfWeek == DayOfWeek.Sunday)
                 {
                     //Domingo no se actualiza.
                     _horaComienzaActualizacion = _horaComienzaActualizacion.AddDays(1);

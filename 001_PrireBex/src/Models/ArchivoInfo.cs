@@ -26,10 +26,6 @@ namespace PrireBex.Models
         public int Tamano { get; set; }
         public DateTime Fecha { get; set; }
 
-        /// <summary>
-        /// Descargar and Actualizar are only ever set to true in the code shown; clearing them is
-        /// left to the callers.
-        /// </summary>
         public Boolean Descargar { get; set; }
         public Boolean Actualizar { get; set; }
 

@@ -109,7 +109,6 @@ namespace PrireBex.Services
                     this._TokenCancel.Cancel();
                 }
 
-                _ChequeoFTP.CanceloProceso = true;
                 _Monitor.Pulse(_SiestaLock);
             }
             ServiceLocator.ServicioLoggeo.LoggearInformacion("Chequeo cancelado.");
@@ -155,9 +154,9 @@ namespace PrireBex.Services
                 // otherwise it returns 0 and the first check runs at once. A cancel that came in
                 // the loop above skips the wait, and one that comes during it ends the loop below
                 // before any check.
-                int segundosASiestar = MiliseguedosAntesDeChequear(true);
+                int milisegundosASiestar = MilisegundosAntesDeChequear(true);
                 if (!this._TokenCancel.IsCancellationRequested)
-                    _Monitor.Wait(_SiestaLock, segundosASiestar);
+                    _Monitor.Wait(_SiestaLock, milisegundosASiestar);
                 ServiceLocator.ServicioLoggeo.LoggearInformacion("Entró al Chequeador de Archivos...");
 
 
@@ -183,13 +182,13 @@ namespace PrireBex.Services
                         ServiceLocator.ServicioLoggeo.LoggearError(ex);
                     }
 
-                    segundosASiestar = MiliseguedosAntesDeChequear(false);
-                    _Monitor.Wait(_SiestaLock, segundosASiestar);
+                    milisegundosASiestar = MilisegundosAntesDeChequear(false);
+                    _Monitor.Wait(_SiestaLock, milisegundosASiestar);
 
                     // A sleep over 4 hours (14,400,000 ms) can only come from waiting for the next
                     // day's start hour, so after that the process restarts instead of carrying on;
                     // a cancel that woke it early stops it instead.
-                    if (segundosASiestar > (1000 * 60 * 60 * 4) && !this._TokenCancel.IsCancellationRequested)
+                    if (milisegundosASiestar > (1000 * 60 * 60 * 4) && !this._TokenCancel.IsCancellationRequested)
                     {
                         ServiceLocator.ServicioLoggeo.LoggearInformacion("Se desperto de una larga siesta, reiniciando actualizador...");
                         this.ReiniciarAplicacion();
@@ -205,9 +204,9 @@ namespace PrireBex.Services
         /// until the start hour when it is still early. Example: 06:00 with a start of 08:00 gives
         /// 7,200,000 ms.
         /// </summary>
-        private int MiliseguedosAntesDeChequear(bool SoloDormirSiEsTemprano)
+        private int MilisegundosAntesDeChequear(bool SoloDormirSiEsTemprano)
         {
-            int Miliseguedos = (SoloDormirSiEsTemprano ? 0: Ambiente.Parametros.MilisegundosEntreChequeos);
+            int Milisegundos = (SoloDormirSiEsTemprano ? 0: Ambiente.Parametros.MilisegundosEntreChequeos);
             DateTime Ahora = Ambiente.FechaActual;
             // HoraComienzaActualizacion is read through its getter, which may reload the file or
             // move the window forward a day.
@@ -217,23 +216,23 @@ namespace PrireBex.Services
                 TimeSpan Diferencia = Fecha.Subtract(Ambiente.FechaActual);
                 // Convert.ToInt32 throws if the gap is more than about 24.8 days; with the daily
                 // window the gap is at most about two days.
-                Miliseguedos = Convert.ToInt32(Diferencia.TotalMilliseconds);
+                Milisegundos = Convert.ToInt32(Diferencia.TotalMilliseconds);
 
                 //Para que al iniciar la PC no haya una conjetion entre servidor e inicio de la base:
-                if (Ambiente.Parametros.HoraComienzaActualizacion.Hour == 8 && Miliseguedos > (1000 * 60 * 60 * 2))
+                if (Ambiente.Parametros.HoraComienzaActualizacion.Hour == 8 && Milisegundos > (1000 * 60 * 60 * 2))
                 {
                     // Example: a wait of 10 hours before an 08:00 start becomes 10 h minus 180,000
                     // ms, so the wake is at 07:57.
-                    Miliseguedos -= (1000 * 60 * 3); // bajo 3 minutos
+                    Milisegundos -= (1000 * 60 * 3); // bajo 3 minutos
                 }
             }
-            if (Miliseguedos > 0)
+            if (Milisegundos > 0)
             {
                 ServiceLocator.ServicioLoggeo.LoggearInformacion("Durmiendo por: " +
-                                                                 TimeSpan.FromMilliseconds(Miliseguedos).ToString(@"dd\.hh\:mm\:ss") + ", (Despierta: " +
-                                                                 Ambiente.FechaActual.AddMilliseconds(Miliseguedos).ToString() + ").");
+                                                                 TimeSpan.FromMilliseconds(Milisegundos).ToString(@"dd\.hh\:mm\:ss") + ", (Despierta: " +
+                                                                 Ambiente.FechaActual.AddMilliseconds(Milisegundos).ToString() + ").");
             }
-            return Miliseguedos;
+            return Milisegundos;
         }
 
         /// <summary>

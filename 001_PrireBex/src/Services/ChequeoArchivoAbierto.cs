@@ -27,25 +27,25 @@ namespace PrireBex.Services
                 int Cant = _ArchivosAbiertos.Count;
                 if (Cant > 0)
                 {
-                    int Cant2 = 0;
+                    int CantEnMaestrosObjetos = 0;
                     ISet<string> HostNames = new HashSet<string>();
                     foreach (ArchivoCompartido Archivo in _ArchivosAbiertos)
                     {
                         if (Archivo.EsCarpetaMAESTROS || Archivo.EsCarpetaOBJETOS)
                         {
-                            Cant2++;
+                            CantEnMaestrosObjetos++;
                             if (!HostNames.Contains(Archivo.HostName))
                                 HostNames.Add(Archivo.HostName);
                             Resultado = false;
                         }
                     }
-                    if (Cant2 > 0)
+                    if (CantEnMaestrosObjetos > 0)
                     {
                         // Logs only when the current second is a multiple of three, to limit how
                         // often the warning repeats during frequent polling.
                         if (DateTime.Now.Second % 3 == 0)
                         {
-                            String S = "Hay " + Cant2.ToString() + " archivos abiertos en la red! Chequee las PC's de la Red y dele Fin a todos los VELRALIX!!!";
+                            String S = "Hay " + CantEnMaestrosObjetos.ToString() + " archivos abiertos en la red! Chequee las PC's de la Red y dele Fin a todos los VELRALIX!!!";
                             ServiceLocator.ServicioLoggeo.LoggearInformacion(S);
                         }
                     }
@@ -282,17 +282,17 @@ namespace PrireBex.Services
             return cant;
         }
 
-        public static void pArchivoAbierto(HandleFilesNative.OF_INFO_t OpenedFileInf0, IntPtr uUserContext)
+        public static void pArchivoAbierto(HandleFilesNative.OF_INFO_t OpenedFileInfo, IntPtr uUserContext)
         {
-            string filePath = OpenedFileInf0.lpFile.ToLower();
+            string filePath = OpenedFileInfo.lpFile.ToLower();
             // Handles held by the System process are ignored.
-            if (OpenedFileInf0.dwPID != 0x04) // 0x04 es el Id del proceso de Windows System
+            if (OpenedFileInfo.dwPID != 0x04) // 0x04 es el Id del proceso de Windows System
                 if (filePath.Contains(@"\maestros\") || filePath.Contains(@"\objetos\"))
                 {
                     // The updater's own files and the named item files do not block the update.
                     if (!filePath.Contains("fsupdate") && !filePath.Contains("apagados.cob") && !filePath.Contains("itemfact") && !filePath.Contains("itemterm"))
                     {
-                        ServiceLocator.ServicioLoggeo.LoggearInformacion("Archivo abierto localmente: " + filePath + " (PID: " + OpenedFileInf0.dwPID + ")");
+                        ServiceLocator.ServicioLoggeo.LoggearInformacion("Archivo abierto localmente: " + filePath + " (PID: " + OpenedFileInfo.dwPID + ")");
                         cant++;
                     }
                 }

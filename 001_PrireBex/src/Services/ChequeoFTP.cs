@@ -327,30 +327,30 @@ namespace PrireBex.Services
 
                     DescargarArchivoDelaWeb(archFTP);
 
-                    var e = new Compresor(Path.Combine(RutaTMP, archivo.Nombre));
-                    if (e.SoloTestearArchivo())
+                    var compresor = new Compresor(Path.Combine(RutaTMP, archivo.Nombre));
+                    if (compresor.SoloTestearArchivo())
                     {
                         archivo.Descargar = false;
                         ServiceLocator.ServicioLoggeo.LoggearInformacion("Descargado Padron: " + archivo.Nombre);
                     }
                     else
                     {
-                        ManejoArchivos.EliminarArchivo(e.Archivo.FullName);
+                        ManejoArchivos.EliminarArchivo(compresor.Archivo.FullName);
                         ServiceLocator.ServicioLoggeo.LoggearError("Error al descargar el Padron: " + archivo.Nombre);
                     }
                 }
 
                 if (!archivo.Descargar && archivo.Actualizar)
                 {
-                    var e = new Compresor(Path.Combine(RutaTMP, archivo.Nombre));
-                    if (e.SoloTestearArchivo())
+                    var compresor = new Compresor(Path.Combine(RutaTMP, archivo.Nombre));
+                    if (compresor.SoloTestearArchivo())
                     {
                         //Extraer lo de MAESTROS
-                        e.ExtraerArchivos(Path.Combine(Ambiente.RutaVELRALIX, "MAESTROS"), true, null);
+                        compresor.ExtraerArchivos(Path.Combine(Ambiente.RutaVELRALIX, "MAESTROS"), true, null);
                         
                         archivo.Actualizar = false;
 
-                        ManejoArchivos.EliminarArchivo(e.Archivo.FullName);
+                        ManejoArchivos.EliminarArchivo(compresor.Archivo.FullName);
                         ServiceLocator.ServicioLoggeo.LoggearInformacion("Actualizado Padron: " + archivo.Nombre);
                     }
                     else
@@ -411,7 +411,7 @@ namespace PrireBex.Services
                         string rutaArchivoRar = Path.Combine(RutaD_A, "ESPECJHA.RAR");
 
                         // Descarga de los nuevos programas de la transferencia
-                        if (System.IO.File.Exists(rutaArchivoRar))
+                        if (File.Exists(rutaArchivoRar))
                         {
                             DescomprimirArchivos(rutaArchivoRar, Ambiente.RutaVELRALIX, false, ref archsComprimido);
                             ManejoArchivos.CopiarArchivoACarpeta(rutaArchivoRar, RutaOBJETOS);
@@ -420,7 +420,7 @@ namespace PrireBex.Services
 
                         // Descarga del tabla-US, manual, preciosd
                         rutaArchivoRar = Path.Combine(RutaD_A, "OTROS.RAR");
-                        if (System.IO.File.Exists(rutaArchivoRar))
+                        if (File.Exists(rutaArchivoRar))
                         {
                             ServiceLocator.ServicioLoggeo.LoggearInformacion("Obteniendo el Tabla-US...");
 
@@ -522,7 +522,7 @@ namespace PrireBex.Services
                 {
                 }
 
-                DHAGeneral.Archivos.ManejoArchivos.EliminarArchivo(Path.Combine(RutaTMP, "COMPRJHA.RAR"));
+                ManejoArchivos.EliminarArchivo(Path.Combine(RutaTMP, "COMPRJHA.RAR"));
 
                 if (CanceloProceso)
                     return;
@@ -536,7 +536,7 @@ namespace PrireBex.Services
                 if (File.Exists(rutaManual))
                 {
                     DescomprimirArchivos(rutaManual, Ambiente.RutaVELRALIX, false, ref archsComprimido);
-                    DHAGeneral.Archivos.ManejoArchivos.EliminarArchivo(rutaManual);
+                    ManejoArchivos.EliminarArchivo(rutaManual);
                 }
 
                 // Actualiza el Medicos.ara en caso que haya descargado uno nuevo
@@ -544,7 +544,7 @@ namespace PrireBex.Services
                 if (File.Exists(rutaMedicos))
                 {
                     DescomprimirArchivos(Path.Combine(RutaTMP, "MEDICOS.EXE"), Path.Combine(Ambiente.RutaVELRALIX, "MAESTROS"), true, ref archsComprimido);
-                    DHAGeneral.Archivos.ManejoArchivos.EliminarArchivo(Path.Combine(RutaTMP, "MEDICOS.EXE"));
+                    ManejoArchivos.EliminarArchivo(Path.Combine(RutaTMP, "MEDICOS.EXE"));
                 }
 
                 ManejoServicios.DetenerServicio("TrazabilidadVelralix");
@@ -554,7 +554,7 @@ namespace PrireBex.Services
                     File.WriteAllText(Path.Combine(Ambiente.RutaVELRALIX, "OBJETOS.GARDAREN"), "!");
 
                 ManejoServicios.IniciarServicio("TrazabilidadVelralix");
-                DHAGeneral.Archivos.ManejoArchivos.EliminarArchivo(@"C:\GARDAREN\ITEMFINL.GARDAREN");
+                ManejoArchivos.EliminarArchivo(@"C:\GARDAREN\ITEMFINL.GARDAREN");
 
                 SimularProgramaBAT("Genera el MANUALMO:", "MANUALMO.BAT", "", true);
 
@@ -578,7 +578,7 @@ namespace PrireBex.Services
                     if (CanceloProceso)
                         return;
 
-                    if (!CanceloProceso && _TareaSubirResultado == null)
+                    if (_TareaSubirResultado == null)
                         _TareaSubirResultado = _CreadorTarea.CrearNuevaTarea(pSubirResultadoActualizacion);
 
                     Thread.Sleep(Ambiente.Parametros.MilisegundosEntreChequeos / 60);
@@ -595,7 +595,7 @@ namespace PrireBex.Services
                 try
                 {
                     // Si no se puede eliminar, pues no importa! (no deberia fallar, a lo sumo debe esperar unos segundos mas)
-                    ManejoArchivos.EliminarArchivo(Path.Combine(new string[] { rutaArchivoCerrarVelralix }), false);
+                    ManejoArchivos.EliminarArchivo(rutaArchivoCerrarVelralix, false);
                 }
                 catch (Exception)
                 {
@@ -621,8 +621,7 @@ namespace PrireBex.Services
             int mes = int.Parse(fechaStr.Substring(2, 2));
             int dia = int.Parse(fechaStr.Substring(4, 2));
 
-            DateTime fecha = new DateTime(anio, mes, dia);
-            return fecha;
+            return new DateTime(anio, mes, dia);
         }
 
         private void DescargarArchivoDelaWeb(ArchivoFTP archivo)
@@ -814,7 +813,7 @@ namespace PrireBex.Services
                 ServiceLocator.ServicioLoggeo.LoggearInformacion("Descomprimiendo el archivo: " + Archivo);
                 
 
-                var unZiper = new DHAGeneral.Descompresor.Compresor(Archivo);
+                var unZiper = new Compresor(Archivo);
 
                 if (unZiper.SoloTestearArchivo())
                 {
@@ -841,7 +840,7 @@ namespace PrireBex.Services
             string Farm, Numero;
 
             ObtenerNombreFarmacia(out Farm, out Numero);
-            string FarmNumero = Farm;
+            string FarmSinNumero = Farm;
 
             CrearAUDITDHABAT();
 
@@ -855,7 +854,7 @@ namespace PrireBex.Services
             ProcesarPFERROR(Farm);
             ProcesarPADRONWF(Farm);
             ProcesarCLOSEUP(Farm);
-            ProcesarAMPPROP(Farm, FarmNumero, Numero);
+            ProcesarAMPPROP(Farm, FarmSinNumero, Numero);
 
             ServiceLocator.ServicioLoggeo.LoggearInformacion("Finalizo la Subida de la Actualización");
         }
@@ -930,13 +929,13 @@ namespace PrireBex.Services
 
             if (File.Exists(batOrig))
             {
-                using (var batOrigenRRR = new StreamReader(batOrig, Encoding.GetEncoding(437) /* que me devuelve IBM_DOS*/ ))
+                using (var lectorBat = new StreamReader(batOrig, Encoding.GetEncoding(437) /* que me devuelve IBM_DOS*/ ))
                 {
-                    using (var batDestinoTTT = new StreamWriter(batDestino, false, Encoding.GetEncoding(437) /* que me devuelve IBM_DOS*/ ))
+                    using (var escritorBat = new StreamWriter(batDestino, false, Encoding.GetEncoding(437) /* que me devuelve IBM_DOS*/ ))
                     {
                         try
                         {
-                            string texto = batOrigenRRR.ReadToEnd();
+                            string texto = lectorBat.ReadToEnd();
                             int posIni = texto.IndexOf(":GEN-AUDI", StringComparison.OrdinalIgnoreCase);
                             if (posIni > 0)
                             {
@@ -944,7 +943,7 @@ namespace PrireBex.Services
                                 if (posFin > 0)
                                 {
                                     string lineasFin = texto.Substring(posIni, posFin - posIni) + "ECHO . >> \\MAESTROS\\ULT-ACT.GARDAREN\r\nECHO ==========FSUPDATE ========== >> \\MAESTROS\\ULT-ACT.GARDAREN \r\nECHO . >> \\MAESTROS\\ULT-ACT.GARDAREN \r\nEXIT\r\n";
-                                    batDestinoTTT.Write(lineasFin);
+                                    escritorBat.Write(lineasFin);
                                 }
                             }
 
@@ -982,7 +981,7 @@ namespace PrireBex.Services
 
                 try
                 {
-                    DHAGeneral.Descompresor.Compresor.ComprimirArchivoZIP(ArchivoULTACTCompri, new string[] { ArchivoULTACT }, "0", true);
+                    Compresor.ComprimirArchivoZIP(ArchivoULTACTCompri, new string[] { ArchivoULTACT }, "0", true);
                 }
                 catch (Exception exe)
                 {
@@ -1067,7 +1066,7 @@ namespace PrireBex.Services
             {
                 try
                 {
-                    DHAGeneral.Descompresor.Compresor.ComprimirArchivoZIP(ZIP, new string[] { CloseUP, AUDIT_OS, P, ESTXMEDI }, "", true);
+                    Compresor.ComprimirArchivoZIP(ZIP, new string[] { CloseUP, AUDIT_OS, P, ESTXMEDI }, "", true);
                 }
                 catch (Exception exeCu)
                 {
@@ -1113,8 +1112,8 @@ namespace PrireBex.Services
 
                     try
                     {
-                        DHAGeneral.Archivos.ManejoArchivos.EliminarArchivo(APPZip);
-                        DHAGeneral.Descompresor.Compresor.ComprimirArchivoZIP(APPZip, lst, "0", true);
+                        ManejoArchivos.EliminarArchivo(APPZip);
+                        Compresor.ComprimirArchivoZIP(APPZip, lst, "0", true);
                     }
                     catch (Exception Exee)
                     { }
@@ -1141,7 +1140,7 @@ namespace PrireBex.Services
                 return true;
 
             bool subioOK = true;
-            for (int sh = 2; sh > 0; sh--)
+            for (int intento = 2; intento > 0; intento--)
             {
                 // Each round starts over: it succeeds when either site takes the file.
                 subioOK = true;
@@ -1188,7 +1187,6 @@ namespace PrireBex.Services
                         {
                             if (e.Excepcion != null)
                             {
-                                subioOK = subioOK && true;
                                 ServiceLocator.ServicioLoggeo.LoggearError("Error al subir a primary-server.example.", e.Excepcion);
                             }
                             else
@@ -1204,7 +1202,6 @@ namespace PrireBex.Services
                     }
                     catch (Exception e)
                     {
-                        subioOK = subioOK && true;
                         ServiceLocator.ServicioLoggeo.LoggearError("Error al subir a primary-server.example.", e);
                     }
                 }

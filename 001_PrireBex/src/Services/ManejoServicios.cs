@@ -69,7 +69,7 @@ namespace PrireBex.Services
                 if (Servicio != null && Servicio.Status != ServiceControllerStatus.Running)
                 {
                     // A disabled service is skipped without any log entry.
-                    if (!EstaHabilidatoServicio(Nombre))
+                    if (!EstaHabilitadoServicio(Nombre))
                         return;
 
                     ServiceLocator.ServicioLoggeo.LoggearInformacion("Iniciando Servicio: " + Nombre + "...");
@@ -98,14 +98,14 @@ namespace PrireBex.Services
         /// Returns false only when WMI reports StartMode "Disabled". A failed permission demand or
         /// query counts as enabled.
         /// </summary>
-        private static bool EstaHabilidatoServicio(string Nombre)
+        private static bool EstaHabilitadoServicio(string Nombre)
         {
             bool Estado = true;
 
             try
             {
-                var foo = new System.Security.PermissionSet(System.Security.Permissions.PermissionState.Unrestricted);
-                foo.Demand();
+                var Permisos = new System.Security.PermissionSet(System.Security.Permissions.PermissionState.Unrestricted);
+                Permisos.Demand();
 
                 // Escapes backslash and single quote so the name stays inside the WQL string
                 // literal.

@@ -14,14 +14,12 @@ namespace PrireBex.Infrastructure.Threading
         {
             // The token only stops a task that has not started yet; a running action has to check
             // it itself.
-            Task Tarea = Task.Factory.StartNew(action, cancellationToken.Token);
-            return Tarea;
+            return Task.Factory.StartNew(action, cancellationToken.Token);
         }
 
         public Task CrearNuevaTarea(Action action)
         {
-            Task Tarea = Task.Factory.StartNew(action);
-            return Tarea;
+            return Task.Factory.StartNew(action);
         }
     }
 }
