@@ -133,7 +133,7 @@ namespace ValidadorMIDERIO
         public void sexto_paso_XmlValida()
         {
             //------------------Llamado al webService del validador----
-            _xmlstringRtaOriginal = HttpPost(_xmlstring, _urlValidador).ToString();
+            _xmlstringRtaOriginal = HttpPost(_xmlstring, _urlValidador);
 
             primer_paso_rtaValida();
         }
@@ -428,11 +428,11 @@ namespace ValidadorMIDERIO
 
         private XmlDocument agregar_nodo(String referencia, String nodo, String valor, XmlDocument doc)
         {
-            XmlElement nodoo = doc.CreateElement(nodo);
-            nodoo.InnerText = valor;
+            XmlElement nuevoNodo = doc.CreateElement(nodo);
+            nuevoNodo.InnerText = valor;
             // The first element named referencia must exist; the new node becomes its last child.
             XmlNode node = doc.SelectNodes("//" + referencia).Item(0);
-            node.AppendChild(nodoo);
+            node.AppendChild(nuevoNodo);
 
             return doc;
         }
@@ -454,8 +454,7 @@ namespace ValidadorMIDERIO
             xdOriginal.WriteTo(tx);
             String strOriginalNueva = sw.ToString();
 
-            String nuevo = strOriginalNueva;
-            return nuevo;
+            return strOriginalNueva;
             //fin cambiar el valor del nodoHijo
         }
 
@@ -532,8 +531,8 @@ namespace ValidadorMIDERIO
 
             //contenido del xml a enviar
             int posI, posF, lngt;
-            posI = respuesta.IndexOf("<" + "MensajeADESFA");
-            posF = respuesta.IndexOf("</" + "MensajeADESFA" + ">");
+            posI = respuesta.IndexOf("<MensajeADESFA");
+            posF = respuesta.IndexOf("</MensajeADESFA>");
             lngt = posF - posI;
             // Cuts from the first opening tag up to, but not including, the first closing tag.
             // Example: "<a><MensajeADESFA>x</MensajeADESFA></a>" gives posI=3 and posF=19, so
@@ -541,7 +540,7 @@ namespace ValidadorMIDERIO
             // throws.
             String contenido = respuesta.Substring(posI, lngt);
 
-            contenido = primerEncabezado + contenido + "</" + "MensajeADESFA" + ">";
+            contenido = primerEncabezado + contenido + "</MensajeADESFA>";
 
             return contenido;
         }

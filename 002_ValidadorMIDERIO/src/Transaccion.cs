@@ -7,7 +7,6 @@ using System.Text;
 using System.Xml;
 
 using ValidadorMIDERIO.WebServiceVALIDACOFA;
-using ValidadorMIDERIO;
 
 using System.ServiceModel;
 using System.ServiceModel.Dispatcher;
@@ -84,7 +83,6 @@ namespace ValidadorMIDERIO
                                     else
                                     {
                                         elemList = xx.GetElementsByTagName("VersionMsj");
-                                        String Aux3 = elemList[0].InnerText;
                                         elemList[0].InnerText = "3";
                                     }
                                 }
@@ -129,7 +127,7 @@ namespace ValidadorMIDERIO
                                 DondeEstoy = "3";
                                 XmlWriterSettings Settings = new XmlWriterSettings { Indent = true };
                                 Settings.Encoding = new UTF8Encoding(false);
-                                using (XmlWriter writer = XmlWriter.Create(string.Format("{0}", strRutaFull), Settings))
+                                using (XmlWriter writer = XmlWriter.Create(strRutaFull, Settings))
                                 {
                                     doc.Save(writer);
                                 }
@@ -141,7 +139,7 @@ namespace ValidadorMIDERIO
                                 try { File.Delete(strRutaFull); }
                                 catch (Exception ex) { }
 
-                                ValidadorMIDERIO.WebServiceVALIDACOFA.ValidacionPortClient vals = new ValidadorMIDERIO.WebServiceVALIDACOFA.ValidacionPortClient();
+                                ValidacionPortClient vals = new ValidacionPortClient();
                                 result = vals.validarXML("1.0", "000001", "X", "0", archivo_xml);
                             }
                             else if (Financiador == "500807" || Financiador == "10445")
@@ -268,15 +266,15 @@ namespace ValidadorMIDERIO
                                     }
                                 }
 
-                                doc.Save(string.Format("{0}", strRutaFull));
+                                doc.Save(strRutaFull);
 
                                 File.Delete(string.Format("{0}\\{1}", dirBackup.FullName, strRutaName));
                                 File.Copy(strRutaFull, string.Format("{0}\\{1}", dirBackup.FullName, strRutaName));
 
                                 DondeEstoy = "4";
-                                ClassConcentrador31PamiNroBenef obj_payload_1 = new ClassConcentrador31PamiNroBenef();
-                                string sArhivoNameXML = Path.GetFileName(strRutaFull);
-                                obj_payload_1.primer_paso_XmlValida(sArhivoNameXML, strRutaFull, Path.Combine(dirRta.FullName, sArhivoNameXML));
+                                ClassConcentrador31PamiNroBenef concentrador = new ClassConcentrador31PamiNroBenef();
+                                string sArchivoNameXML = Path.GetFileName(strRutaFull);
+                                concentrador.primer_paso_XmlValida(sArchivoNameXML, strRutaFull, Path.Combine(dirRta.FullName, sArchivoNameXML));
                                 DondeEstoy = "5";
                                 try { File.Delete(strRutaFull); }
                                 catch (Exception ex) { }
@@ -284,7 +282,7 @@ namespace ValidadorMIDERIO
                             else if (Financiador == "119302")
                             {
                                 DondeEstoy = "3";
-                                doc.Save(string.Format("{0}", strRutaFull));
+                                doc.Save(strRutaFull);
 
                                 DondeEstoy = "4";
                                 reader = new StreamReader(strRutaFull);
@@ -294,7 +292,7 @@ namespace ValidadorMIDERIO
                                 try { File.Delete(strRutaFull); }
                                 catch (Exception ex) { }
 
-                                ValidadorMIDERIO.WebServiceNORRELIA.ValidarRecetaHandlerClient vals = new ValidadorMIDERIO.WebServiceNORRELIA.ValidarRecetaHandlerClient();
+                                ValidarRecetaHandlerClient vals = new ValidarRecetaHandlerClient();
 
                                 CProcessAuthenticationBehavior acb = new CProcessAuthenticationBehavior();
                                 vals.Endpoint.Behaviors.Add(acb);
@@ -360,7 +358,7 @@ namespace ValidadorMIDERIO
 
                                 XmlWriterSettings Settings = new XmlWriterSettings { Indent = true };
                                 Settings.Encoding = new UTF8Encoding(false);
-                                using (XmlWriter writer = XmlWriter.Create(string.Format("{0}", strRutaFull), Settings))
+                                using (XmlWriter writer = XmlWriter.Create(strRutaFull, Settings))
                                 {
                                     doc.Save(writer);
                                 }
@@ -372,7 +370,7 @@ namespace ValidadorMIDERIO
                                 + "xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"\r\n"
                                 + "xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">\r\n"
                                 + "<soapenv:Body>\r\n<validar>\r\n"
-                                + reader.ReadToEnd().Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?>", "").ToString()
+                                + reader.ReadToEnd().Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?>", "")
                                 + " </validar>\r\n"
                                 + "</soapenv:Body></soapenv:Envelope>";
                                 reader.Close();
@@ -380,10 +378,10 @@ namespace ValidadorMIDERIO
                                 try { File.Delete(strRutaFull); }
                                 catch (Exception ex) { }
 
-                                String strLocaction = ObtenerValidador(Financiador, strRutaName);
+                                String strLocation = ObtenerValidador(Financiador, strRutaName);
 
                                 // A missing or empty address has already been reported; the next file follows.
-                                if (String.IsNullOrEmpty(strLocaction))
+                                if (String.IsNullOrEmpty(strLocation))
                                 {
                                     continue;
                                 }
@@ -403,7 +401,7 @@ namespace ValidadorMIDERIO
                                     archivo_xml = archivo_xml.Replace("<MensajeADESFA>", "<MensajeADESFA version=\"2.0\">");
                                 }
 
-                                result = SetHTTPGet.HTTPpost.HttpPost(strLocaction, archivo_xml);
+                                result = SetHTTPGet.HTTPpost.HttpPost(strLocation, archivo_xml);
                                 DondeEstoy = "7";
                                 if (String.IsNullOrEmpty(result))
                                 {
@@ -430,7 +428,7 @@ namespace ValidadorMIDERIO
                             {
                                 DondeEstoy = "8.1";
                                 StreamWriter sw2 = new StreamWriter(string.Format("{0}\\{1}", dirBackup.FullName, strRutaName));
-                                sw2.WriteLine(archivo_xml.ToString());
+                                sw2.WriteLine(archivo_xml);
                                 sw2.Close();
                                 DondeEstoy = "9.1";
                             }
@@ -438,7 +436,7 @@ namespace ValidadorMIDERIO
                             {
                                 DondeEstoy = "8";
                                 StreamWriter sw = new StreamWriter(string.Format("{0}\\{1}", dirRta.FullName, strRutaName));
-                                sw.WriteLine(result.ToString());
+                                sw.WriteLine(result);
                                 sw.Close();
                                 DondeEstoy = "9";
                             }

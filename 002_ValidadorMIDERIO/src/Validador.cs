@@ -4,7 +4,6 @@ using System.IO;
 using System.Net.Mail;
 using System.Net.Mime;
 using System.Timers;
-using ValidadorMIDERIO;
 
 namespace ValidadorMIDERIO
 {
