@@ -61,7 +61,7 @@ namespace ValidadorIMED
                         if (file.Exists == true)
                         {
                             var strPathOrigen = file.FullName;
-                            var strNameArzip = file.Name;
+                            var strNameArchivo = file.Name;
 
         //Backup Inicio 1 de 2
                             try
@@ -70,7 +70,7 @@ namespace ValidadorIMED
                                 // File.Copy does not overwrite, so if a backup of the same name
                                 // exists the copy throws and is ignored; the normalized copy
                                 // written later overwrites it anyway.
-                                File.Copy(strPathOrigen, String.Format(@"{0}\{1}", dirBackup.FullName, strNameArzip));
+                                File.Copy(strPathOrigen, String.Format(@"{0}\{1}", dirBackup.FullName, strNameArchivo));
 
                             }
                             catch (Exception)
@@ -117,8 +117,7 @@ namespace ValidadorIMED
                                 recetaNodo = dom.SelectSingleNode("/MensajeADESFA/EncabezadoReceta/Credencial");
                                 var Plan = recetaNodo["Plan"].InnerText;
                                 XmlElement CPlan = recetaNodo["Plan"];
-                                var planAUX = Plan;
-                                CPlan.InnerText = planAUX.TrimStart('0');
+                                CPlan.InnerText = Plan.TrimStart('0');
                                 // Every action except 20010 is sent with EsProvisorio set to "N"
                                 // when that element exists.
                                 if (CodAccion != "20010")
@@ -130,9 +129,8 @@ namespace ValidadorIMED
                                 recetaNodo = dom.SelectSingleNode("/MensajeADESFA/EncabezadoMensaje/Prestador");
                                 var Cuit = recetaNodo["Codigo"].InnerText;
                                 XmlElement CCuit = recetaNodo["Codigo"];
-                                var CuitAUX = Cuit;
  
-                                Cuit = CCuit.InnerText = CuitAUX.TrimStart('0').Trim();
+                                Cuit = CCuit.InnerText = Cuit.TrimStart('0').Trim();
                                 // The Prestador element must have a Cuit child, or this throws and
                                 // the file gets an error reply.
                                 recetaNodo["Cuit"].InnerText = "0";
@@ -171,14 +169,13 @@ namespace ValidadorIMED
                                     }
                                     DondeEstoy = "2.6";
                                     XmlNodeList intervenciones = dom.SelectNodes("/MensajeADESFA/DetalleReceta/Item");
-                                    // The XPath selects only Item elements, so the cast holds.
-                                    foreach (Object intervencion in intervenciones)
+                                    foreach (XmlElement intervencion in intervenciones)
                                     {
-                                        RemoveXmlChild((XmlElement)intervencion, "ExcepcionPrescripcion");
-                                        RemoveXmlChild((XmlElement)intervencion, "CodConflicto");
-                                        RemoveXmlChild((XmlElement)intervencion, "CodIntervencion");
-                                        RemoveXmlChild((XmlElement)intervencion, "CodAccion");
-                                        RemoveXmlChild((XmlElement)intervencion, "DiasTratamiento");
+                                        RemoveXmlChild(intervencion, "ExcepcionPrescripcion");
+                                        RemoveXmlChild(intervencion, "CodConflicto");
+                                        RemoveXmlChild(intervencion, "CodIntervencion");
+                                        RemoveXmlChild(intervencion, "CodAccion");
+                                        RemoveXmlChild(intervencion, "DiasTratamiento");
                                     }
                                 }
                                 else
@@ -200,7 +197,7 @@ namespace ValidadorIMED
                                 documentoXml.NewLineOnAttributes = false;
  
                                 // The normalized document replaces the original file, indented.
-                                using (XmlWriter writer = XmlWriter.Create(String.Format(@"{0}", strPathOrigen), documentoXml))
+                                using (XmlWriter writer = XmlWriter.Create(strPathOrigen, documentoXml))
                                 {
                                     dom.Save(writer);
  
@@ -214,8 +211,8 @@ namespace ValidadorIMED
                                 if (!string.IsNullOrWhiteSpace(xml))
                                 {
                                     DondeEstoy = "4.1";
-                                    StreamWriter fs = new StreamWriter(String.Format(@"{0}\{1}", dirBackup.FullName, strNameArzip));
-                                    fs.WriteLine(xml.ToString());
+                                    StreamWriter fs = new StreamWriter(String.Format(@"{0}\{1}", dirBackup.FullName, strNameArchivo));
+                                    fs.WriteLine(xml);
                                     fs.Close();
                                     DondeEstoy = "4.2";
                                 }
@@ -276,8 +273,8 @@ namespace ValidadorIMED
                                 if (!string.IsNullOrWhiteSpace(salida))
                                 {
                                     DondeEstoy = "8";
-                                    StreamWriter fs2 = new StreamWriter(String.Format(@"{0}\{1}", dirRta.FullName, strNameArzip));
-                                    fs2.WriteLine(salida.ToString());
+                                    StreamWriter fs2 = new StreamWriter(String.Format(@"{0}\{1}", dirRta.FullName, strNameArchivo));
+                                    fs2.WriteLine(salida);
                                     fs2.Close();
                                     DondeEstoy = "9";
                                 }
@@ -286,12 +283,12 @@ namespace ValidadorIMED
                             catch (AggregateException err)
                             {
                                 // Only the first inner exception of an aggregate is reported.
-                                InformarError(strNameArzip, err.InnerException);
+                                InformarError(strNameArchivo, err.InnerException);
 
                             }
                             catch (Exception err)
                             {
-                                InformarError(strNameArzip, err);
+                                InformarError(strNameArchivo, err);
                             }
                         }//file exist
                     }//foreach
@@ -482,7 +479,7 @@ namespace ValidadorIMED
         }
         public string obtenerPath()
         {
-            return @ConfigurationManager.AppSettings["rutas"];
+            return ConfigurationManager.AppSettings["rutas"];
         }
         public void Dispose()
         {
