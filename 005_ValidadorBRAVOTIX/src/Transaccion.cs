@@ -65,8 +65,8 @@ namespace ValidadorBRAVOTIX
                             XmlNodeList elemList = doc.GetElementsByTagName("EncabezadoMensaje"); //FIJA LA VERSION EN 3
                             foreach (XmlElement elem in elemList)
                             {
-                                XmlNodeList VerMensanjeLista = elem.GetElementsByTagName("VersionMsj");
-                                if (VerMensanjeLista[0] == null)
+                                XmlNodeList VerMensajeLista = elem.GetElementsByTagName("VersionMsj");
+                                if (VerMensajeLista[0] == null)
                                 {
                                     XmlNode nodoAEditar = doc.CreateNode(XmlNodeType.Element, "VersionMsj", null);
                                     nodoAEditar.InnerText = "3";
@@ -82,10 +82,9 @@ namespace ValidadorBRAVOTIX
                             nodoEncabezadoMensaje = doc.SelectSingleNode("/MensajeADESFA/EncabezadoMensaje/Prestador");
                             string CodigoPrestador = nodoEncabezadoMensaje["Codigo"].InnerText;
                             XmlElement CodigoP = nodoEncabezadoMensaje["Codigo"];
-                            string codigoP = CodigoPrestador;
                             // The cleaned value is written back into the document, e.g. "00123 "
                             // becomes "123".
-                            CodigoPrestador = CodigoP.InnerText = codigoP.TrimStart('0').Trim();
+                            CodigoPrestador = CodigoP.InnerText = CodigoPrestador.TrimStart('0').Trim();
 
                             // Le quitan los espacios del final al código del financiador, lo que causa errores en la validación
                             nodoEncabezadoMensaje = doc.SelectSingleNode("/MensajeADESFA/EncabezadoReceta/Financiador");
@@ -93,10 +92,10 @@ namespace ValidadorBRAVOTIX
 
                             nodoEncabezadoMensaje = doc.SelectSingleNode("/MensajeADESFA/EncabezadoReceta/Credencial");
                             string Plan = nodoEncabezadoMensaje["Plan"].InnerText;
-                            XmlElement Pla = nodoEncabezadoMensaje["Plan"];
+                            XmlElement CPlan = nodoEncabezadoMensaje["Plan"];
                             // Only leading zeros are removed, e.g. "007" becomes "7". An all-zero
                             // plan becomes empty.
-                            string plan = Pla.InnerText = Plan.TrimStart('0');
+                            CPlan.InnerText = Plan.TrimStart('0');
 
                             DondeEstoy = "3"; // creo el atributo VERSION
                             XmlAttribute atributoVer = doc.CreateAttribute("version");
@@ -142,7 +141,7 @@ namespace ValidadorBRAVOTIX
 
                             // The inbound file is overwritten, so the normalized text is what gets
                             // re-read, backed up and sent.
-                            doc.Save(String.Format("{0}", ruta));     //sobreescribo con los cambios                      
+                            doc.Save(ruta);     //sobreescribo con los cambios                      
                             DondeEstoy = "4";            //hago el backup y elimino el archivo original en la raiz de ida
                             // From here on mensajeOriginal holds the normalized message, not the
                             // raw one.
@@ -154,7 +153,7 @@ namespace ValidadorBRAVOTIX
                                 DondeEstoy = "4.1";
                                 // Replaces the raw backup copy with the normalized message.
                                 StreamWriter sw = new StreamWriter(String.Format("{0}\\{1}", dirBackup.FullName, nombre), false, codificacion);
-                                sw.WriteLine(mensajeOriginal.ToString());
+                                sw.WriteLine(mensajeOriginal);
                                 sw.Close();
                                 DondeEstoy = "4.2";
                             }
@@ -183,7 +182,7 @@ namespace ValidadorBRAVOTIX
                                 DondeEstoy = "8";
                                 // The reply uses the request's file name.
                                 StreamWriter sw = new StreamWriter(String.Format("{0}\\{1}", dirRta.FullName, nombre));
-                                sw.WriteLine(mensajeRespuesta.ToString());
+                                sw.WriteLine(mensajeRespuesta);
                                 sw.Close();
                                 DondeEstoy = "9";
                             }
@@ -217,7 +216,7 @@ namespace ValidadorBRAVOTIX
             // Passing false overwrites any reply already written under the same name; the text is
             // written in the encoding that the reply declares.
             StreamWriter sw = new StreamWriter(String.Format("{0}\\{1}", dirRta.FullName, ArchivoXML), false, Encoding.GetEncoding("iso-8859-1"));
-            sw.WriteLine(res.ToString());
+            sw.WriteLine(res);
             sw.Close();
         }
 

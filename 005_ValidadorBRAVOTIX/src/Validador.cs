@@ -99,9 +99,7 @@ namespace ValidadorBRAVOTIX
 
         public  string obtenerPath()
         {
-            var rutas= ConfigurationManager.AppSettings["rutas"];
-            return rutas;
-            
+            return ConfigurationManager.AppSettings["rutas"];
         }
         /// <summary>
         /// IDisposable
