@@ -57,7 +57,7 @@ namespace vFrmFact
             }
             else
                 CambioTamaño = false;
-            ControlHelper.AttachFocusEvent(Content);            
+            ControlHelper.AcomodarTamanoFuenteDeEtiquetas(Content);            
         }
     }
 }

@@ -57,7 +57,7 @@ namespace vFrmFact
             //por lo tanto tengo que hardcodear cambiar el evento de nuevo
             //Ahora lo hago recursivo para encontrar todos los textblock en todos los niveles, 
             //si se necesitara.
-            ControlHelper.AttachFocusEvent(this.Content);
+            ControlHelper.AcomodarTamanoFuenteDeEtiquetas(this.Content);
         }
         /// <summary>
         /// Set only once and never cleared for the life of the window.

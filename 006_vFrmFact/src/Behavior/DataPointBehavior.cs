@@ -22,7 +22,7 @@ namespace vFrmFact.Behavior
         void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
         {
             var template = AssociatedObject.Template;
-            var textBlock = (Label)template.
+            var lblValor = (Label)template.
                 FindName("lblValor", AssociatedObject);
             var valor = (double)AssociatedObject
                 .ActualDependentValue;
@@ -31,11 +31,11 @@ namespace vFrmFact.Behavior
             // formatting.
             if ((int)valor == valor)
             {
-                textBlock.Content = valor.ToString("0");
+                lblValor.Content = valor.ToString("0");
             }
             else
             {
-                textBlock.Content = valor.ToString();
+                lblValor.Content = valor.ToString();
             }
         }
     }

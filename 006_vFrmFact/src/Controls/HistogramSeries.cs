@@ -24,7 +24,7 @@ namespace vFrmFact.Controls
             double max = range.HasData ?
                 (double)range.Maximum.Value : 0;
             double rangeWidth = max - min;
-            double widthPerSeries = rangeWidth * 1;
+            double widthPerSeries = rangeWidth;
             // Only column series on the same independent axis count, so series on other axes do
             // not narrow these columns.
             var siblingSeries = this.SeriesHost.Series.OfType<ColumnSeries>()

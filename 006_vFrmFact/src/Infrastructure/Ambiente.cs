@@ -30,7 +30,7 @@ namespace vFrmFact.Infrastructure
         public static decimal StringToDecimal(string Texto)
         {
             decimal Valor = 0;
-            var ok = decimal.TryParse(Texto, NumberStyles.Number, new CultureInfo("es-AR", false),
+            decimal.TryParse(Texto, NumberStyles.Number, new CultureInfo("es-AR", false),
                 out Valor);
             return Valor;
         }
@@ -252,19 +252,19 @@ namespace vFrmFact.Infrastructure
             FuerzaInterfase = TipoInterfase.Ninguna;
 
             FileStream oFS = null;
-            StreamWriter oSR = null;
+            StreamWriter oSW = null;
 
             try
             {
                 // Failure to write is ignored, so the defaults stay in effect in memory.
                 oFS = new FileStream(rutaConf, FileMode.Create, FileAccess.Write);
-                oSR = new StreamWriter(oFS, Encoding.GetEncoding(437));
-                oSR.WriteLine("MilisegundosEntreChequeos=" + MilisegundosEntreChequeos);
-                oSR.WriteLine("IntentosAntesActualizar=" + IntentosAntesActualizar);
-                oSR.WriteLine("VisualizaCambios=" + VisualizaCambios);
-                oSR.WriteLine("FuerzaInterfase=" + FuerzaInterfase);
+                oSW = new StreamWriter(oFS, Encoding.GetEncoding(437));
+                oSW.WriteLine("MilisegundosEntreChequeos=" + MilisegundosEntreChequeos);
+                oSW.WriteLine("IntentosAntesActualizar=" + IntentosAntesActualizar);
+                oSW.WriteLine("VisualizaCambios=" + VisualizaCambios);
+                oSW.WriteLine("FuerzaInterfase=" + FuerzaInterfase);
                 // Closing the writer flushes the text before the stream is disposed.
-                oSR.Close();
+                oSW.Close();
             }
             catch (Exception)
             {

@@ -210,57 +210,56 @@ namespace vFrmFact.Infrastructure
             Texto = new string(linea);
         }
         /// <summary>
-        /// Walks the content tree and refits every Label found; despite its name, it attaches no
-        /// handlers.
+        /// Walks the content tree and refits every Label found.
         /// </summary>
-        public static void AttachFocusEvent(object Control)
+        public static void AcomodarTamanoFuenteDeEtiquetas(object Control)
         {
             // UserControl, Panel and Border must be tested before FrameworkElement because all of
             // them derive from it.
             if (Control is UserControl)
             {
-                AttachFocusEvent(((UserControl)Control).Content);
+                AcomodarTamanoFuenteDeEtiquetas(((UserControl)Control).Content);
             }
             else if (Control is Panel)
             {
-                AttachFocusEvent((Panel)Control);
+                AcomodarTamanoFuenteDeEtiquetas((Panel)Control);
             }
             else if (Control is Border)
             {
-                AttachFocusEvent(((Border)Control).Child);
+                AcomodarTamanoFuenteDeEtiquetas(((Border)Control).Child);
             }
             else if (Control is FrameworkElement)
             {
-                AttachFocusEvent((FrameworkElement)Control);
+                AcomodarTamanoFuenteDeEtiquetas((FrameworkElement)Control);
             }
         }
-        private static void AttachFocusEvent(Panel Control)
+        private static void AcomodarTamanoFuenteDeEtiquetas(Panel Control)
         {
             foreach (var framework in Control.Children)
             {
                 if (framework is UserControl)
                 {
-                    AttachFocusEvent(((UserControl)framework).Content);
+                    AcomodarTamanoFuenteDeEtiquetas(((UserControl)framework).Content);
                 }
                 else if (framework is Panel)
                 {
-                    AttachFocusEvent((Panel)framework);
+                    AcomodarTamanoFuenteDeEtiquetas((Panel)framework);
                 }
                 else if (framework is HeaderedItemsControl)
                 {
-                    AttachFocusEvent((HeaderedItemsControl)framework);
+                    AcomodarTamanoFuenteDeEtiquetas((HeaderedItemsControl)framework);
                 }
                 else if (framework is Border)
                 {
-                    AttachFocusEvent(((Border)framework).Child);
+                    AcomodarTamanoFuenteDeEtiquetas(((Border)framework).Child);
                 }
                 else if (framework is FrameworkElement)
                 {
-                    AttachFocusEvent((FrameworkElement)framework);
+                    AcomodarTamanoFuenteDeEtiquetas((FrameworkElement)framework);
                 }
             }
         }
-        private static void AttachFocusEvent(HeaderedItemsControl Control)
+        private static void AcomodarTamanoFuenteDeEtiquetas(HeaderedItemsControl Control)
         {
             // The template is applied first so that the item containers can be looked up.
             Control.ApplyTemplate();
@@ -273,10 +272,10 @@ namespace vFrmFact.Infrastructure
                 // The container's first visual child goes back through the object overload, which
                 // picks the branch by its runtime type.
                 var cntPrst = VisualTreeHelper.GetChild(Objeto, 0);
-                AttachFocusEvent(cntPrst);
+                AcomodarTamanoFuenteDeEtiquetas(cntPrst);
             }
         }
-        private static void AttachFocusEvent(FrameworkElement Control)
+        private static void AcomodarTamanoFuenteDeEtiquetas(FrameworkElement Control)
         {
             if (Control is Label)
             {

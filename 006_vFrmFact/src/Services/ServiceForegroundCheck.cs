@@ -416,24 +416,24 @@ namespace vFrmFact.Services
         public static Rectangle TamanoDeLaVentana(object objeto)
         {
             Rectangle Retorno = new Rectangle();
-            NativeMethods.RECT rKeep;
+            NativeMethods.RECT rVentana;
 
-            if (NativeMethods.GetWindowRect(new System.Runtime.InteropServices.HandleRef(objeto, new IntPtr(Handle)), out rKeep))
+            if (NativeMethods.GetWindowRect(new System.Runtime.InteropServices.HandleRef(objeto, new IntPtr(Handle)), out rVentana))
             {
-                NativeMethods.RECT rKeepEnc;
+                NativeMethods.RECT rCliente;
 
-                if (NativeMethods.GetClientRect(new System.Runtime.InteropServices.HandleRef(objeto, new IntPtr(Handle)), out rKeepEnc))
+                if (NativeMethods.GetClientRect(new System.Runtime.InteropServices.HandleRef(objeto, new IntPtr(Handle)), out rCliente))
                 {
-                    if (rKeep.Top < 0)
+                    if (rVentana.Top < 0)
                     {
-                        rKeep.Top = 0;
+                        rVentana.Top = 0;
                     }
 
-                    Retorno.X = rKeep.Left + ((rKeep.Right - rKeep.Left) - (rKeepEnc.Right - rKeepEnc.Left)) / 2;
-                    Retorno.Y = rKeep.Top + ((rKeep.Bottom - rKeep.Top) - (rKeepEnc.Bottom - rKeepEnc.Top) -
-                        ((rKeep.Right - rKeep.Left) - (rKeepEnc.Right - rKeepEnc.Left)) / 2) - 2;
-                    Retorno.Width = rKeepEnc.Right - rKeepEnc.Left;
-                    Retorno.Height = rKeepEnc.Bottom - rKeepEnc.Top;
+                    Retorno.X = rVentana.Left + ((rVentana.Right - rVentana.Left) - (rCliente.Right - rCliente.Left)) / 2;
+                    Retorno.Y = rVentana.Top + ((rVentana.Bottom - rVentana.Top) - (rCliente.Bottom - rCliente.Top) -
+                        ((rVentana.Right - rVentana.Left) - (rCliente.Right - rCliente.Left)) / 2) - 2;
+                    Retorno.Width = rCliente.Right - rCliente.Left;
+                    Retorno.Height = rCliente.Bottom - rCliente.Top;
                     return Retorno;
                 }
                 else

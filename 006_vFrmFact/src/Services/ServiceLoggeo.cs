@@ -92,8 +92,8 @@ namespace vFrmFact.Services
             }
 
             // Logueo en el "Servidor"
-            FileStream f3 = null;
-            StreamWriter w3 = null;
+            FileStream fsServidor = null;
+            StreamWriter wServidor = null;
 
             // The server line also carries the machine name, since several stations share that
             // file.
@@ -113,22 +113,22 @@ namespace vFrmFact.Services
                         { }
                     }
 
-                    f3 = new FileStream(logServidor, FileMode.Append, FileAccess.Write, FileShare.Write);
+                    fsServidor = new FileStream(logServidor, FileMode.Append, FileAccess.Write, FileShare.Write);
 
-                    w3 = new StreamWriter(f3);
+                    wServidor = new StreamWriter(fsServidor);
 
                     string s = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss")
                         + " | " + Environment.MachineName + " | " + Info;
-                    w3.WriteLine(s);
-                    w3.Flush();
+                    wServidor.WriteLine(s);
+                    wServidor.Flush();
                 }
                 catch (Exception)
                 {}
                 finally
                 {
-                    if (f3 != null)
+                    if (fsServidor != null)
                     {
-                        f3.Close();
+                        fsServidor.Close();
                     }
                 }
             }

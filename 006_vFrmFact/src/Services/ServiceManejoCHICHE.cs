@@ -364,7 +364,7 @@ namespace vFrmFact.Services
                                    }
 
                                    //******* Guardo los valores del Gráfico de Vendidas
-                                   KeyValuePair<string, double>[] kvpVendidias = new KeyValuePair<string, double>[13];
+                                   KeyValuePair<string, double>[] kvpVendidas = new KeyValuePair<string, double>[13];
                                    bool HayVendidas = false;
                                    // File months are 0 to 11. They are named from 1 to 12, so
                                    // index 0 becomes "Ene" and index 11 becomes "Dic". Slot 12
@@ -374,11 +374,11 @@ namespace vFrmFact.Services
                                        if (ArchChiche.VendidasEnMes(i) > 0 && !HayVendidas)
                                            HayVendidas = true;
 
-                                       kvpVendidias[i] = new KeyValuePair<string, double>(NumeroAMes(i + 1), ArchChiche.VendidasEnMes(i));
+                                       kvpVendidas[i] = new KeyValuePair<string, double>(NumeroAMes(i + 1), ArchChiche.VendidasEnMes(i));
 
 
                                    }
-                                   kvpVendidias[12] = new KeyValuePair<string, double>("Prom", (double)ArchChiche.Cobertura);
+                                   kvpVendidas[12] = new KeyValuePair<string, double>("Prom", (double)ArchChiche.Cobertura);
 
                                    // The chart is replaced only when some month has sales above
                                    // zero. With all zeros the previous chart values stay, and
@@ -386,12 +386,10 @@ namespace vFrmFact.Services
                                    if (HayVendidas)
                                    {//Por si el programa está apagado o activado en vacío.
 
-                                       Chiche.VendidasEnAno.setNuevosValores(kvpVendidias);
+                                       Chiche.VendidasEnAno.setNuevosValores(kvpVendidas);
                                       
                                    }
                                   
-                                   decimal Promedio = ArchChiche.Cobertura;
-
                                    // Only one content of the right box is shown. The order is:
                                    // right-hand warning, sales, totals, Cobertura23, no coverage,
                                    // coverage. When none applies and there is no coverage, the
@@ -493,19 +491,12 @@ namespace vFrmFact.Services
         /// </summary>
         private void AcomodaVentana(System.Drawing.Rectangle rect)
         {
-            
-            double thiLeft = rect.Left;
+            // The height of one text line and the width of one column. For an 800x500 window,
+            // AltoLinea = 20 and AnchoColumna = 10.
+            double AltoLinea = rect.Height / 25.0;
+            double AnchoColumna = rect.Width / 80.0;
 
-            // The height of one text line and the width of one column. For an 800x500 window, UnId
-            // = 20 and UnIaz = 10.
-            double UnId = rect.Height / 25.0;
-            double UnIaz = rect.Width / 80.0;
-
-            DatosPantalla.Posicion.TamanoCaracter.setValores(UnId, UnIaz);
-
-            double thiTop = rect.Top;
-            double thiWidth = rect.Width;
-            double thiHeight = rect.Height;
+            DatosPantalla.Posicion.TamanoCaracter.setValores(AltoLinea, AnchoColumna);
 
 
             //Aca me fijo si hay que mover algo de lugar asi el form no tiene que hacer 1000 cambios.
@@ -517,11 +508,11 @@ namespace vFrmFact.Services
                 HuboCambio = false;
                 // Posicion and Linea are 1-based. With column 5 and line 3 at 10x20, Izq = 40 and
                 // Arr = 41.
-                Izq = UnIaz * (ArchChiche.PosicionRenglon.Posicion - 1);
+                Izq = AnchoColumna * (ArchChiche.PosicionRenglon.Posicion - 1);
                 if (Izq != DatosPantalla.Posicion.MargenRenglon.Left)
                 { HuboCambio = true; }
 
-                Arr = UnId * (ArchChiche.PosicionRenglon.Linea - 1) + 1;
+                Arr = AltoLinea * (ArchChiche.PosicionRenglon.Linea - 1) + 1;
                 if (!HuboCambio)
                 {
                     if (Arr != DatosPantalla.Posicion.MargenRenglon.Top)
@@ -530,8 +521,8 @@ namespace vFrmFact.Services
 
                 // The right and bottom margins fill the rest of the grid. With Posicion 5 and
                 // Tamano 30, Der = 10 * 45 = 450.
-                Der = UnIaz * (80 - ArchChiche.PosicionRenglon.Posicion - ArchChiche.PosicionRenglon.Tamano);
-                Aba = UnId * (25 - ArchChiche.PosicionRenglon.Linea) - 1;
+                Der = AnchoColumna * (80 - ArchChiche.PosicionRenglon.Posicion - ArchChiche.PosicionRenglon.Tamano);
+                Aba = AltoLinea * (25 - ArchChiche.PosicionRenglon.Linea) - 1;
                 // The field's size and the window's width move the right edge alone.
                 if (Der != DatosPantalla.Posicion.MargenRenglon.Right || Aba != DatosPantalla.Posicion.MargenRenglon.Bottom)
                 { HuboCambio = true; }
@@ -546,9 +537,9 @@ namespace vFrmFact.Services
             if (Izq != DatosPantalla.Posicion.MargenCuadros.Left)
             { HuboCambio = true; }
 
-            // The boxes start on line 15 (offset 14) and stop 2 lines before the bottom. At UnId =
-            // 20 that gives Top 281 and Bottom 39.
-            Arr = UnId * 14 + 1;
+            // The boxes start on line 15 (offset 14) and stop 2 lines before the bottom. At
+            // AltoLinea = 20 that gives Top 281 and Bottom 39.
+            Arr = AltoLinea * 14 + 1;
             if (!HuboCambio)
             {
                 if (Arr != DatosPantalla.Posicion.MargenCuadros.Top)
@@ -556,7 +547,7 @@ namespace vFrmFact.Services
             }
 
             Der = 0;
-            Aba = UnId * 2 - 1;
+            Aba = AltoLinea * 2 - 1;
 
             if (HuboCambio)
             { DatosPantalla.Posicion.MargenCuadros = new Thickness(Izq, Arr, Der, Aba); }
@@ -572,7 +563,7 @@ namespace vFrmFact.Services
                 if (Izq != DatosPantalla.Posicion.MargenCuadroIzquierdo.Left)
                 { HuboCambio = true; }
 
-                Arr = UnId * 14 + 1;
+                Arr = AltoLinea * 14 + 1;
                 if (!HuboCambio)
                 {
                     if (Arr != DatosPantalla.Posicion.MargenCuadroIzquierdo.Top)
@@ -580,7 +571,7 @@ namespace vFrmFact.Services
                 }
 
                 Der = 0;
-                Aba = UnId * 2 - 1;
+                Aba = AltoLinea * 2 - 1;
 
                 if (HuboCambio)
                 { DatosPantalla.Posicion.MargenCuadroIzquierdo = new Thickness(Izq, Arr, Der, Aba); }
@@ -588,19 +579,19 @@ namespace vFrmFact.Services
             else
             {
                 DatosPantalla.PrecioGrandeVisible = false;
-                Izq = UnIaz * 2 - 1;
+                Izq = AnchoColumna * 2 - 1;
                 if (Izq != DatosPantalla.Posicion.MargenCuadroIzquierdo.Left)
                 { HuboCambio = true; }
 
-                Arr = UnId * 14 + 2;
+                Arr = AltoLinea * 14 + 2;
                 if (!HuboCambio)
                 {
                     if (Arr != DatosPantalla.Posicion.MargenCuadroIzquierdo.Top)
                     { HuboCambio = true; }
                 }
 
-                Der = UnIaz * 42;
-                Aba = UnId * 2;
+                Der = AnchoColumna * 42;
+                Aba = AltoLinea * 2;
 
                 if (HuboCambio)
                 { DatosPantalla.Posicion.MargenCuadroIzquierdo = new Thickness(Izq, Arr, Der, Aba); }
@@ -614,31 +605,31 @@ namespace vFrmFact.Services
             double Der2 = 0;
             double Aba2 = 0;
 
-            // The right box starts after column 41 and leaves 2 columns on the right. At UnIaz =
-            // 10 that gives Left 411 and Right 20.
-            Izq2 = UnIaz * 41 + 1;
+            // The right box starts after column 41 and leaves 2 columns on the right. At
+            // AnchoColumna = 10 that gives Left 411 and Right 20.
+            Izq2 = AnchoColumna * 41 + 1;
             if (Izq2 != DatosPantalla.Posicion.MargenCuadroDerecho.Left)
             { HuboCambio = true; }
 
-            Arr2 = UnId * 14 + 2;
+            Arr2 = AltoLinea * 14 + 2;
             if (!HuboCambio)
             {
                 if (Arr2 != DatosPantalla.Posicion.MargenCuadroDerecho.Top)
                 { HuboCambio = true; }
             }
 
-            Der2 = UnIaz * 2;
-            Aba2 = UnId * 2;
+            Der2 = AnchoColumna * 2;
+            Aba2 = AltoLinea * 2;
 
             if (HuboCambio)
             { DatosPantalla.Posicion.MargenCuadroDerecho = new Thickness(Izq2, Arr2, Der2, Aba2); }
 
             // The overlay window is placed exactly over the terminal rectangle, in the same units
             // the event supplied.
-            DatosPantalla.Posicion.Left = thiLeft;
-            DatosPantalla.Posicion.Top = thiTop;
-            DatosPantalla.Posicion.Width = thiWidth;
-            DatosPantalla.Posicion.Height = thiHeight;
+            DatosPantalla.Posicion.Left = rect.Left;
+            DatosPantalla.Posicion.Top = rect.Top;
+            DatosPantalla.Posicion.Width = rect.Width;
+            DatosPantalla.Posicion.Height = rect.Height;
 
         }
 
@@ -649,18 +640,18 @@ namespace vFrmFact.Services
         {
             switch (Mes)
             {
-                case 1: return "Ene"; break;
-                case 2: return "Feb"; break;
-                case 3: return "Mar"; break;
-                case 4:  return "Abr" ; break;
-                case 5: return "May"; break;
-                case 6: return "Jun"; break;
-                case 7: return "Jul"; break;
-                case 8: return "Ago"; break;
-                case 9: return "Sep"; break;
-                case 10: return "Oct"; break;
-                case 11: return "Nov"; break;
-                case 12: return "Dic"; break;
+                case 1: return "Ene";
+                case 2: return "Feb";
+                case 3: return "Mar";
+                case 4: return "Abr";
+                case 5: return "May";
+                case 6: return "Jun";
+                case 7: return "Jul";
+                case 8: return "Ago";
+                case 9: return "Sep";
+                case 10: return "Oct";
+                case 11: return "Nov";
+                case 12: return "Dic";
                 default: return "";
             }
         }

@@ -73,9 +73,7 @@ namespace vFrmFact.Services
         {
             string rutaArchivoDepuracion = Path.Combine(rutaLocal, "depuracion.log");
 
-            bool Existe = File.Exists(rutaArchivoDepuracion);
-
-            return Existe;
+            return File.Exists(rutaArchivoDepuracion);
         }
 
         public bool VerificarNuevaVersionVFPROGUP()

@@ -430,8 +430,7 @@ namespace vFrmFact.ViewModel
                 _chequeoTamanoFuente = value;
                 // The value must be all digits and fit in a long. Otherwise long.Parse throws
                 // after the field has already been overwritten.
-                long numero = 0;
-                numero = long.Parse(value);
+                long numero = long.Parse(value);
                 // A number is a multiple of 9 exactly when its digits add up to a multiple of 9.
                 // Roughly one stamp in nine triggers a refresh of bindings on this property.
                 if (numero % 9 == 0)
