@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>F1: the CHICHE record the terminal writes, read by the overlay per terminal window.</summary>
+    /// <summary>The CHICHE record the terminal writes, read by the overlay per terminal window.</summary>
     [Collection("Servidores")]
     public class ChicheTests
     {
@@ -35,7 +35,7 @@ namespace Tests
         }
 
         [Fact]
-        public void F1_LeeElRegistroYRecuerdaElDeCadaVentana()
+        public void LeeElRegistroYRecuerdaElDeCadaVentana()
         {
             Terminal("TD", "051040", "1234,50", "AMOXIDAL 500 MG.COMP.x 16", "    12", "Total Importe  Tique       40,27");
             var chiche = new ArchivoCHICHE();

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>P9: the service's check round downloads Del Sud's offers into OFERTASD.SUD.</summary>
+    /// <summary>The service's check round downloads Del Sud's offers into OFERTASD.SUD.</summary>
     [Collection("Servidores")]
     public class OfertasTests
     {
@@ -76,7 +76,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P9_LaRondaBajaLasOfertasDeDelSud()
+        public void LaRondaBajaLasOfertasDeDelSud()
         {
             Claves("FARM123", "ADMIN|secreta");
 
@@ -86,7 +86,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P9_SinCuentaValidaNoHayOfertas()
+        public void SinCuentaValidaNoHayOfertas()
         {
             Claves("FARM123", "ADMIN|otra");
             UnaRonda();

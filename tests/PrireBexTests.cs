@@ -45,7 +45,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P3_NuevoListado_SeDescargaArmaLaTablaYSeGuarda()
+        public void NuevoListado_SeDescargaArmaLaTablaYSeGuarda()
         {
             byte[] padron = Zip(("PADRON01.DBF", "x"));
             Publicar(servidores, Primario, ("padrones/P-0001.rar", padron), ("transfer/DI" + Hoy + ".rar", Transferencia()),
@@ -74,7 +74,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P3_SitioPrincipalCaido_UsaElSecundario()
+        public void SitioPrincipalCaido_UsaElSecundario()
         {
             Publicar(servidores, Secundario, ("padrones/P-0002.rar", Zip(("PADRON02.DBF", "x"))));
 
@@ -83,7 +83,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P4_Padrones_ElBuenoVaAMAESTROSYElRotoQuedaPendiente()
+        public void Padrones_ElBuenoVaAMAESTROSYElRotoQuedaPendiente()
         {
             Publicar(servidores, Primario, ("padrones/P-0001.rar", Zip(("PADRON01.DBF", "padron"))), ("padrones/P-0002.rar", new byte[300]));
             ChequeoFTP chequeo = Chequeo();
@@ -99,7 +99,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P5_P6_TransferenciaDiaria_SeAplicaCuandoExisteFSUPDATEFINYSubeLosResultados()
+        public void TransferenciaDiaria_SeAplicaCuandoExisteFSUPDATEFINYSubeLosResultados()
         {
             Publicar(servidores, Primario, ("transfer/DI" + Hoy + ".rar", Transferencia(
                 ("MAESTROS/TABLA-US", "tabla"), ("MAESTROS/preciosd", "precios"), ("OBJETOS/PROG.FXP", "prog"), ("SISTEMA/MENSAJES.TXT", "hola"))));
@@ -130,7 +130,7 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(v.H, "OBJETOS.GARDAREN")));
             Assert.False(v.Entrada("~di").Actualizar);
             Assert.Contains("UltimaActualizacion=" + DateTime.Today.ToString("dd/MM/yyyy"), File.ReadAllText(Path.Combine(v.Servicio, "PrireBex.ini")));
-            // P6: the results go up to both sites under the pharmacy's name and are deleted.
+            // The results go up to both sites under the pharmacy's name and are deleted.
             Assert.True(Esperar(() => !resultados.Any(File.Exists)));
             foreach (string sitio in new[] { Primario, Secundario })
                 foreach (string nombre in new[] { "FARMACIA SUR-0000004321", "FARMACIA SUR-0000004321-ME" })
@@ -138,7 +138,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P5_TransferenciaUrgente_NoEsperaArchivosAbiertosNiTraePrecios()
+        public void TransferenciaUrgente_NoEsperaArchivosAbiertosNiTraePrecios()
         {
             Publicar(servidores, Primario, ("transfer/DU" + Hoy + ".rar", Transferencia(("MAESTROS/preciosd", "precios"), ("OBJETOS/PROG.FXP", "prog"))));
             File.WriteAllText(Path.Combine(v.H, "SISTEMA", "FILE1.BAT"), "");
@@ -162,7 +162,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P5_TransferenciaDeManana_QuedaParaDespues()
+        public void TransferenciaDeManana_QuedaParaDespues()
         {
             Publicar(servidores, Primario, ("transfer/DI" + DateTime.Today.AddDays(1).ToString("yyMMdd") + ".rar", Transferencia(("OBJETOS/PROG.FXP", "prog"))));
             ChequeoFTP chequeo = Chequeo();
@@ -185,7 +185,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P1_Arranque_SoloEnElServidorSinCentinelaNOyQuedaChequeando()
+        public void Arranque_SoloEnElServidorSinCentinelaNOyQuedaChequeando()
         {
             string no = Path.Combine(Carpeta, "FSUPDATE.NO"), log = Path.Combine(Carpeta, "FSUPDATE.log");
             bool habiaMarca = File.Exists(Marca);
@@ -225,7 +225,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P1_Chequeador_BloqueaFSUPDATEJHAYTerminaAlCancelar()
+        public void Chequeador_BloqueaFSUPDATEJHAYTerminaAlCancelar()
         {
             ChequeadorTransferencia chequeador = ServiceLocator.Chequeador;
             Task ciclo = Task.Run(() => chequeador.ComenzarChequeo());
@@ -241,7 +241,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P1_Chequeador_CancelarEnUnaEsperaTerminaSinChequearNiReiniciar()
+        public void Chequeador_CancelarEnUnaEsperaTerminaSinChequearNiReiniciar()
         {
             ChequeadorTransferencia chequeador = ServiceLocator.Chequeador;
             string log = Path.Combine(v.Servicio, "FSUPDATE.log");
@@ -281,7 +281,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P2_Parametros_PorOmisionValorMaloYDomingo()
+        public void Parametros_PorOmisionValorMaloYDomingo()
         {
             string ini = Path.Combine(v.Servicio, "PrireBex.ini");
             try
@@ -311,7 +311,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P7_ExeNuevoEnH_LanzaElActualizadorYElServicioTermina()
+        public void ExeNuevoEnH_LanzaElActualizadorYElServicioTermina()
         {
             string servidor = Path.Combine(v.H, "VISUALFS", "UpdateService"), argumentos = Path.Combine(v.Raiz, "argumentos.txt");
             File.Copy(Path.Combine(Carpeta, "PrireBex.exe"), Path.Combine(servidor, "PrireBex.exe"), true);
@@ -345,7 +345,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P8_Log_CuentaRegistrosYReiniciaPasadoElLimite()
+        public void Log_CuentaRegistrosYReiniciaPasadoElLimite()
         {
             string log = Path.Combine(v.Servicio, "FSUPDATE.log");
             IServiceLoggeo loggeo = ServiceLocator.ServicioLoggeo;

@@ -40,7 +40,7 @@ namespace Tests
         }
 
         [Fact]
-        public void I1_IMED_PorElCicloDeCarpetasConLasCredencialesDelArchivo()
+        public void IMED_PorElCicloDeCarpetasConLasCredencialesDelArchivo()
         {
             string directorio = Environment.CurrentDirectory;
             Servidores.Configurar("rutas", Servidores.Temporal() + "/");
@@ -66,7 +66,7 @@ namespace Tests
         [InlineData("020010", "AnulacionRecetaVenta")]
         [InlineData("490120", "ConsultarRecetaElectronica")]
         [InlineData("290020", "AutorizarRecetaVenta")]
-        public void I2_FARMALINK_CadaAccionVaASuOperacion(string accion, string operacion)
+        public void FARMALINK_CadaAccionVaASuOperacion(string accion, string operacion)
         {
             XmlNode respuesta = Rta(Enviar("f.xml", Servidores.Adesfa(accion, "2500", "700321")));
 
@@ -78,7 +78,7 @@ namespace Tests
         }
 
         [Fact]
-        public void I3_Errores_PrestadorSinCredencialCredencialRechazadaYFinanciadorNoNumerico()
+        public void Errores_PrestadorSinCredencialCredencialRechazadaYFinanciadorNoNumerico()
         {
             string sinCredencial = Enviar("s.xml", Servidores.Adesfa("290020", "2500").Replace("<Codigo>00123 </Codigo>", "<Codigo>00999</Codigo>"));
             string rechazada = Enviar("r.xml", Servidores.Adesfa("290020", "2500").Replace("<Codigo>00123 </Codigo>", "<Codigo>00777 </Codigo>"));

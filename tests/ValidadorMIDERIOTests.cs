@@ -31,7 +31,7 @@ namespace Tests
         }
 
         [Fact]
-        public void M1_IOSFA_PorElCicloDeCarpetas()
+        public void IOSFA_PorElCicloDeCarpetas()
         {
             Servidores.Configurar("rutas", Servidores.Temporal() + "/");
             using (var validador = new Validador())
@@ -46,7 +46,7 @@ namespace Tests
         }
 
         [Fact]
-        public void M2_PAMI_DevuelveElCodigoDelPrestadorYQuitaLaTerminal()
+        public void PAMI_DevuelveElCodigoDelPrestadorYQuitaLaTerminal()
         {
             string pedido = Servidores.Adesfa("290020", "500807").Replace("    <Terminal><Tipo>PC</Tipo><Numero>1</Numero></Terminal>\r\n", "");
 
@@ -62,7 +62,7 @@ namespace Tests
         }
 
         [Fact]
-        public void M3_NORRELIA_ValidaYAnula()
+        public void NORRELIA_ValidaYAnula()
         {
             XmlDocument validada = Leer(Enviar("v.xml", Servidores.Adesfa("290020", "119302", "", "0")));
             XmlDocument anulada = Leer(Enviar("a.xml", Servidores.Adesfa("20010", "119302", "700555")));
@@ -74,7 +74,7 @@ namespace Tests
         }
 
         [Fact]
-        public void M4_OtrosFinanciadores_PorSuRutaYConElRtaAntesDelTipoMsj()
+        public void OtrosFinanciadores_PorSuRutaYConElRtaAntesDelTipoMsj()
         {
             string ospical = Enviar("o.xml", Servidores.Adesfa("290020", "OSPICAL"));
             string provincia = Enviar("p.xml", Servidores.Adesfa("290020", "PROVINCIA"));
@@ -90,7 +90,7 @@ namespace Tests
         }
 
         [Fact]
-        public void M5_Errores_DanRespuesta99()
+        public void Errores_DanRespuesta99()
         {
             string sinFinanciador = Enviar("f.xml", Servidores.Adesfa("290020", "X").Replace("    <Financiador><Codigo>X </Codigo></Financiador>\r\n", ""));
             string sinCodigo = Enviar("c.xml", Servidores.Adesfa("290020", "OSDE"));
