@@ -62,27 +62,27 @@ namespace ValidadorMIDERIO
                             String Financiador = nodo["Codigo"].InnerText = nodo["Codigo"].InnerText.Trim();
 
                             XmlNodeList elemListEncabezado = doc.GetElementsByTagName("EncabezadoMensaje");
-                            foreach (XmlElement xx in elemListEncabezado)
+                            foreach (XmlElement encabezado in elemListEncabezado)
                             {
-                                XmlNodeList elemList = xx.GetElementsByTagName("VersionMsj");
+                                XmlNodeList elemList = encabezado.GetElementsByTagName("VersionMsj");
                                 if (elemList[0] == null)
                                 {
                                     if (Financiador != "500807" && Financiador != "10445")
                                     {
                                         XmlNode VersionMensaje = doc.CreateNode(XmlNodeType.Element, "VersionMsj", null);
                                         VersionMensaje.InnerText = "3";
-                                        xx.AppendChild(VersionMensaje);
+                                        encabezado.AppendChild(VersionMensaje);
                                     }
                                 }
                                 else
                                 {
                                     if (Financiador == "500807" || Financiador == "10445")
                                     {
-                                        xx.RemoveChild(elemList[0]);
+                                        encabezado.RemoveChild(elemList[0]);
                                     }
                                     else
                                     {
-                                        elemList = xx.GetElementsByTagName("VersionMsj");
+                                        elemList = encabezado.GetElementsByTagName("VersionMsj");
                                         elemList[0].InnerText = "3";
                                     }
                                 }
@@ -103,8 +103,8 @@ namespace ValidadorMIDERIO
                                 nodo = doc.SelectSingleNode("/MensajeADESFA/EncabezadoReceta/Formulario");
                                 if (nodo != null)
                                 {
-                                    string Aux = nodo["Numero"].InnerText;
-                                    if (Aux == "01")
+                                    string numeroFormulario = nodo["Numero"].InnerText;
+                                    if (numeroFormulario == "01")
                                     {
                                         nodo["Numero"].InnerText = "";
                                     }
@@ -112,8 +112,8 @@ namespace ValidadorMIDERIO
                             }
 
                             nodo = doc.SelectSingleNode("/MensajeADESFA/EncabezadoReceta/Credencial");
-                            string Aux2 = nodo["Plan"].InnerText;
-                            nodo["Plan"].InnerText = Aux2.TrimStart('0');
+                            string plan = nodo["Plan"].InnerText;
+                            nodo["Plan"].InnerText = plan.TrimStart('0');
 
                             nodo = doc.SelectSingleNode("/MensajeADESFA/EncabezadoMensaje/Validador");
                             if (String.IsNullOrEmpty(nodo["Nombre"].InnerText))
