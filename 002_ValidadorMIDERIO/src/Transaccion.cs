@@ -82,7 +82,6 @@ namespace ValidadorMIDERIO
                                     }
                                     else
                                     {
-                                        elemList = encabezado.GetElementsByTagName("VersionMsj");
                                         elemList[0].InnerText = "3";
                                     }
                                 }

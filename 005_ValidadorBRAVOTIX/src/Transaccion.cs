@@ -74,8 +74,7 @@ namespace ValidadorBRAVOTIX
                                 }
                                 else
                                 {
-                                    XmlNodeList lista = elem.GetElementsByTagName("VersionMsj");
-                                    lista[0].InnerText = "3";
+                                    VerMensajeLista[0].InnerText = "3";
                                 }
                             }
                             // CodigoPrestador puede venir con ceros adelante!!
